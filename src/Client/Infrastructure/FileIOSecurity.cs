@@ -1,0 +1,32 @@
+using System;
+using System.IO;
+using System.Security.AccessControl;
+using System.Security.Principal;
+
+namespace PriraVik.Client.Infrastructure
+{
+    public static class FileIOSecurity
+    {
+        /// <summary>
+        /// Adjusts the read write file.
+        /// </summary>
+        /// <param name="filename">The filename.</param>
+        public static void AdjustReadWriteFile(string filename)
+        {
+            try
+            {
+                var world = new SecurityIdentifier("S-1-1-0");
+                var rule = new FileSystemAccessRule(world, FileSystemRights.FullControl, AccessControlType.Allow);
+
+                var access = File.GetAccessControl(filename);
+                access.AddAccessRule(rule);
+
+                File.SetAccessControl(filename, access);
+            }
+            catch (Exception ex)
+            {
+                ex.Message.ToString();
+            }
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace PriraVik.Client.Infrastructure.Modules
+{
+    public enum InstalledModuleType
+    {
+        Published,
+        Development,
+        Integration,
+        None
+    }
+}

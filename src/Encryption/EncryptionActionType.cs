@@ -1,0 +1,8 @@
+namespace PriraVik.Encryption
+{
+    enum EncryptionActionType
+    {
+        Encrypt = 1,
+        Decrypt
+    }
+}

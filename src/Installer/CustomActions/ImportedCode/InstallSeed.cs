@@ -1,0 +1,244 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
+using System.Reflection;
+using System.Threading;
+
+namespace PriraVik.Installer.CustomActions.ImportedCode
+{
+    public class InstallSeed
+    {
+        private AppDomain MyDomain
+        {
+            get
+            {
+                Console.WriteLine("Creating custom app domain for SeEdS");
+
+                //Create new domain with custom setup:
+                var domsetup = new AppDomainSetup();
+
+                domsetup.ApplicationBase = Client.Infrastructure.Paths.SettingsPath;
+
+                var corePath = Client.Infrastructure.Paths.CoreLibraryPath;
+                domsetup.DisallowBindingRedirects = false;
+                domsetup.DisallowCodeDownload = true;
+
+                AppDomain domain = AppDomain.CreateDomain("AD #2", null, domsetup);
+
+                string prismPath = corePath + "PRISM4\\";
+                domain.Load("System");
+                domain.Load(prismPath + "Microsoft.Practices.Prism.dll");
+                domain.Load(prismPath + "Microsoft.Practices.Prism.dll");
+                domain.Load(prismPath + "Microsoft.Practices.Unity.dll");
+
+                foreach (var v in (new DirectoryInfo(corePath).GetFiles()))
+                {
+                    if (v.FullName.ToLower().EndsWith(".dll"))
+                        domain.Load(v.FullName);
+                }
+                return domain;
+            }
+        }
+
+        internal static void CleanUpSeedFolder()
+        {
+            var folders = Directory.GetDirectories(Client.Infrastructure.Paths.DatabaseSEEDPath);
+            List<string> list = new List<string>();
+
+            var items = Client.Infrastructure.ModuleRepository.LocalSeedList.Load("");
+            foreach (var item in items)
+            {
+                //keep only the seed folders that still exist
+                var path = Path.GetDirectoryName(item.Path);
+                if (Directory.Exists(item.Path))
+                    list.Add(item.Path.Replace("\\\\", "\\").Trim());
+            }
+            foreach (var s in folders)
+            {
+                //just examine seed path folders (not files)
+                if (!list.Contains(s))
+                {
+                    TryDeleteFolder(s);
+                }
+            }
+        }
+
+        internal static void Test(string file)
+        {
+            file = @"C:\ProgramData\PriraVik Client\";
+            var corePath = Client.Infrastructure.Paths.CoreLibraryPath;
+            string path = "";
+
+            var folders = Directory.GetDirectories(corePath);
+            foreach (var folder in folders)
+            {
+                if (folder != null && Directory.Exists(folder))
+                {
+                    path += folder + ';';
+                }
+            }
+            
+            path += corePath + ';';
+
+            var domsetup = new AppDomainSetup();
+            domsetup.ApplicationBase = corePath;
+            domsetup.DisallowBindingRedirects = false;
+            domsetup.DisallowCodeDownload = true;
+            domsetup.PrivateBinPath = path;
+            domsetup.PrivateBinPathProbe = path;
+            
+            file = corePath + "SeedBrazilState.dll";
+            AppDomain newDomain = AppDomain.CreateDomain(
+                    "AD #2",
+                    null,
+                    domsetup);
+
+            // Now, load various things.
+            byte[] ba = File.ReadAllBytes(file);
+
+            newDomain.Load(ba);
+        }
+
+        private static void Ad2_AssemblyLoad(object sender, AssemblyLoadEventArgs args)
+        {
+        }
+
+
+        private static Assembly Ad2_AssemblyResolve(object sender, ResolveEventArgs args)
+        {
+            string name = args.Name;
+
+            return null;
+        }
+
+        /// <summary>
+        /// Extracts the compressed seed file, runs the seeds it contains and records them in the local seed list.
+        /// </summary>
+        public void InstallCompressedFile(string fileName, Client.Infrastructure.ModuleRepository.SeedItem item, string jobID = "")
+        {
+            if (item == null)
+                item = new Client.Infrastructure.ModuleRepository.SeedItem();
+            var fn = item.Description.Replace(" ", "");
+            fn += "_" + DateTime.Now.ToString("MMddyyyhhmmssfffff");
+            string tempFolder = Client.Infrastructure.Paths.ModulePath + "GarbageTempModule_" + DateTime.Now.ToString("MMddyyyhhmmssfffff");
+            tempFolder = Client.Infrastructure.Paths.DatabaseSEEDPath + "\\" + Path.GetFileNameWithoutExtension(fn) + "\\";
+
+            try
+            {
+                ZipFile.ExtractToDirectory(fileName, tempFolder);
+                var tempDomain = MyDomain;
+                
+                try
+                {
+                    Thread.Sleep(200); //make sure file isn't locked.
+                    File.Delete(fileName);
+                }
+                catch (Exception e)
+                {
+                }
+                var classes = "";
+
+                foreach (var dll in Directory.GetFiles(tempFolder, "*.dll"))
+                {
+                    try
+                    {
+                        var folder = dll.Replace("\\\\", "\\");
+                        var asm = tempDomain.Load(folder);
+                        foreach (Type type in asm.GetTypes())
+                        {
+                            try
+                            {
+                                if (typeof(Client.Infrastructure.DataProviders.ISeedDatabase).IsAssignableFrom(type))
+                                {
+                                    //create the seed, run it and record it in the local seed list.
+                                    Client.Infrastructure.DataProviders.ISeedDatabase seed = (Client.Infrastructure.DataProviders.ISeedDatabase)Activator.CreateInstance(type);
+                                    if (seed == null)
+                                        seed = (Client.Infrastructure.DataProviders.ISeedDatabase)asm.CreateInstance(type.ToString());
+                                    classes += seed.TableName + ';';
+                                    seed.Seed(jobID);
+                                    Client.Infrastructure.ModuleRepository.LocalSeedList.Add(new Client.Infrastructure.ModuleRepository.SeedRepositoryItem()
+                                    {
+                                        ClassLibrary = false,
+                                        DownloadDate = DateTime.Now,
+                                        ID = seed.ID,
+                                        Name = seed.SeedName,
+                                        Path = dll,
+                                        SeedDate = seed.SeedCreateDate,
+                                        Description = seed.DescriptiveText
+                                    });
+                                }
+                            }
+                            catch (Exception ex)
+                            {
+                                LogModuleInstall("Error installing: " + type?.ToString() + " id: " + item.SeedID + "\n" + ex.Message);
+                            }
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        LogModuleInstall("Error installing id: " + item.SeedID + "\n" + ex.Message);
+                    }
+                }
+
+                Console.WriteLine("Dispose App Domain");
+                AppDomain.Unload(tempDomain);           
+            }
+            catch (Exception ex)
+            {
+                LogModuleInstall("Error installing id: " + item.SeedID + "\n" + ex.Message);
+            }            
+        }
+
+        private static void TryDeleteFolder(string s)
+        {
+            try
+            {
+                Directory.Delete(s, true);
+            }
+            catch (Exception ex)
+            {
+            }
+        }
+
+        private static void TryDeleteFile(string s)
+        {
+            try
+            {
+                File.Delete(s);
+            }
+            catch (Exception ex)
+            {
+            }
+        }
+
+        public static void LogModuleInstall(string s)
+        {
+            var now = DateTime.Now.ToString("MM.dd.yyyy hh:mm:ss");
+            string[] s1 = new string[0];
+            
+            if (File.Exists(Client.Infrastructure.Paths.SeedInstallLog))
+            {
+                s1 = File.ReadAllLines(Client.Infrastructure.Paths.SeedInstallLog);
+                TryDeleteFile(Client.Infrastructure.Paths.SeedInstallLog);
+            }
+            
+            try
+            {
+                using (StreamWriter sw = new StreamWriter(Client.Infrastructure.Paths.SeedInstallLog))
+                {
+                    sw.WriteLine(now + ":  " + s);
+                    int count = s1.Length;
+                    if (count > 2000)
+                        count = 2000;
+                    for (int x = 0; x < count; x++)
+                    {
+                        sw.WriteLine(s1[x]);
+                    }
+                }
+                Client.Infrastructure.FileIOSecurity.AdjustReadWriteFile(Client.Infrastructure.Paths.SeedInstallLog);
+            }
+            catch (Exception ex) { }
+        }
+    }
+}
