@@ -16,7 +16,7 @@ using PriraVik.Installer.CustomActions.ImportedCode;
 using System.Threading;
 using System.Diagnostics;
 using PriraVik.Client.Infrastructure.ModuleRepository.UpdateOptions;
-using PriraVik.Client.Infrastructure.ModuleRepository.BlockedModuleInstall;
+using PriraVik.Client.Common;
 using System.Windows.Forms;
 using System.Security.Permissions;
 using TraceEventType = PriraVik.Client.Infrastructure.Adapters.Logging.TraceEventType;
@@ -81,7 +81,7 @@ namespace PriraVik.Installer.CustomActions
             cleaner.CleanShells(1);
             cleaner.CleanModuleCatalogAndFolders();
 
-            var conf = new ShellLaunchConfiguration();
+            var conf = new Client.Infrastructure.ShellLaunchConfiguration();
             conf.AdjustProbePath("PriraVik.Desktop.Client.exe.config");
             conf.AdjustProbePath("ToolboxService.exe.config");
         }
