@@ -53,10 +53,10 @@ namespace PriraVik.UpdateEngine.Tests
         {
             new UpdateFromZIP(FullBundle("b1.zip", "1.0.0.0")).UpdateAll(new UpdateOptions());
 
-            Assert.Equal("core", File.ReadAllText(Settings("CoreLibrary/CoreOne/core.dll")));
+            Assert.Equal("conf", File.ReadAllText(Settings("CoreLibrary/CoreOne/Data/conf.txt")));
             var libraries = new CoreLibraryRepository().Items;
             Assert.Equal("lib-1", libraries.Single().LibraryGUID);
-            Assert.Contains(libraries[0].Files, f => Path.GetFileName(f) == "core.dll" && File.Exists(f));
+            Assert.Contains(libraries[0].Files, f => Path.GetFileName(f) == "conf.txt" && File.Exists(f) && !f.Contains("GarbageTempModule"));
             Assert.False(Directory.Exists(Settings("CoreLibrary/Old")));
 
             var shells = new ShellCatalog();

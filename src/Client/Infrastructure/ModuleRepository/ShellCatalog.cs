@@ -129,11 +129,11 @@ namespace PriraVik.Client.Infrastructure.ModuleRepository
                     {
                         foreach (var dir in Directory.GetDirectories(Paths.ShellPath))
                         {
-                            // The name is the full folder path with the ShellPath text removed,
+                            // The name is the full folder path with the ShellPath text and a leading separator removed,
                             // then lowercased. For example, with a ShellPath ending in a
                             // separator, a folder V1Shell gives v1shell, and that folder is
                             // deleted with all its contents.
-                            var name = dir.Replace(Paths.ShellPath, "").ToLower();
+                            var name = dir.Replace(Paths.ShellPath, "").TrimStart(Path.DirectorySeparatorChar).ToLower();
                             if (name.StartsWith("v1") || name.StartsWith("v2"))
                             {
                                 try

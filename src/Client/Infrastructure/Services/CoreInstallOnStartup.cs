@@ -420,7 +420,7 @@ namespace PriraVik.Client.Infrastructure.Services
                     SubFolder = d.Substring(d.Length - 1);
                 }
 
-                int last = SubFolder.LastIndexOf(@"\");
+                int last = SubFolder.LastIndexOfAny(new[] { '\\', Path.DirectorySeparatorChar });
                 string temp = SubFolder.Substring(last);
                 string WithSub = dest + '\\' + temp + '\\';
 
@@ -434,8 +434,8 @@ namespace PriraVik.Client.Infrastructure.Services
         {
             try
             {
-                string root = Path.GetFullPath(String.IsNullOrEmpty(baseFolder) ? "." : baseFolder).TrimEnd('\\') + '\\';
-                string full = Path.GetFullPath(path).TrimEnd('\\') + '\\';
+                string root = Path.GetFullPath(String.IsNullOrEmpty(baseFolder) ? "." : baseFolder).TrimEnd('\\', Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+                string full = Path.GetFullPath(path).TrimEnd('\\', Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
                 return full.StartsWith(root, StringComparison.OrdinalIgnoreCase);
             }
             catch (Exception)

@@ -741,8 +741,8 @@ namespace PriraVik.Desktop.ModuleManager.ModuleInstaller
 
         private static bool IsInsideFolder(string baseFolder, string path)
         {
-            string fullBase = Path.GetFullPath(string.IsNullOrEmpty(baseFolder) ? "." : baseFolder).TrimEnd('\\', '/') + @"\";
-            string fullPath = Path.GetFullPath(path).TrimEnd('\\', '/') + @"\";
+            string fullBase = Path.GetFullPath(string.IsNullOrEmpty(baseFolder) ? "." : baseFolder).TrimEnd('\\', '/') + Path.DirectorySeparatorChar;
+            string fullPath = Path.GetFullPath(path).TrimEnd('\\', '/') + Path.DirectorySeparatorChar;
             return fullPath.Length > fullBase.Length && fullPath.StartsWith(fullBase, StringComparison.OrdinalIgnoreCase);
         }
 
@@ -1274,7 +1274,7 @@ namespace PriraVik.Desktop.ModuleManager.ModuleInstaller
                         source_folder = source_folder.Substring(0, folders.Length - 1);
                     }
 
-                    int index = source_folder.LastIndexOf("\\");
+                    int index = source_folder.LastIndexOfAny(new[] { '\\', Path.DirectorySeparatorChar });
                     string dest_folder = dest + source_folder.Substring(index) + @"\";
                     this.CopyFolder(folders, dest_folder, ref sbLog);
                 }
@@ -1503,7 +1503,7 @@ namespace PriraVik.Desktop.ModuleManager.ModuleInstaller
                 {
                     foreach (string d in Directory.GetDirectories(Paths.ShellPath))
                     {
-                        if (d.Replace(Paths.ShellPath, "").StartsWith("ShellToInstall"))
+                        if (d.Replace(Paths.ShellPath, "").TrimStart(Path.DirectorySeparatorChar).StartsWith("ShellToInstall"))
                         {
                             tryDeleteFolder(d);
                         }
