@@ -1,5 +1,7 @@
 #!/usr/bin/env python3
-"""Writes sample-bundle.zip, a small repository bundle in the layout ZipFileRepository reads."""
+"""Writes sample-bundle.zip, a small repository bundle in the layout ZipFileRepository reads.
+
+The seed package holds SampleSeed.dll: run `dotnet build example/SampleSeed` first."""
 import io
 import os
 import struct
@@ -90,7 +92,11 @@ def main():
         files[f"Shells/Shell_{ver}.zip"] = zipped({"PriraVik.Desktop.Client.exe": f"sample shell {ver}"})
     files["Shells/Catalog.XML"] = array("ShellRepositoryItem", shells)
 
-    files["SEEDS/SeedList.XML"] = array("SeedItem", [])
+    files["SEEDS/SeedList.XML"] = array("SeedItem", [
+        f"<FileName>SampleSeed.zip</FileName><Description>Sample Seed</Description><SeedID>sample-seed</SeedID>"
+        f"<PublishDate>{DATE}</PublishDate>"])
+    with open(os.path.join(HERE, "SampleSeed", "bin", "Debug", "net48", "SampleSeed.dll"), "rb") as seed:
+        files["SEEDS/SampleSeed.zip"] = zipped({"SampleSeed.dll": seed.read()})
 
     with open(os.path.join(HERE, "sample-bundle.zip"), "wb") as out:
         out.write(zipped(files))

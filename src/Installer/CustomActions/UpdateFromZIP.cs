@@ -74,6 +74,11 @@ namespace PriraVik.Installer.CustomActions
                 UpdateModuleCatalog(ref sbLog);
             }
 
+            if (u.Seeds)
+            {
+                UpdateSEEDCatalog(ref sbLog);
+            }
+
             
 
             DeleteDownloadPath();       //delete Residual files in downloads

@@ -9,38 +9,6 @@ namespace PriraVik.Installer.CustomActions.ImportedCode
 {
     public class InstallSeed
     {
-        private AppDomain MyDomain
-        {
-            get
-            {
-                Console.WriteLine("Creating custom app domain for SeEdS");
-
-                //Create new domain with custom setup:
-                var domsetup = new AppDomainSetup();
-
-                domsetup.ApplicationBase = Client.Infrastructure.Paths.SettingsPath;
-
-                var corePath = Client.Infrastructure.Paths.CoreLibraryPath;
-                domsetup.DisallowBindingRedirects = false;
-                domsetup.DisallowCodeDownload = true;
-
-                AppDomain domain = AppDomain.CreateDomain("AD #2", null, domsetup);
-
-                string prismPath = corePath + "PRISM4\\";
-                domain.Load("System");
-                domain.Load(prismPath + "Microsoft.Practices.Prism.dll");
-                domain.Load(prismPath + "Microsoft.Practices.Prism.dll");
-                domain.Load(prismPath + "Microsoft.Practices.Unity.dll");
-
-                foreach (var v in (new DirectoryInfo(corePath).GetFiles()))
-                {
-                    if (v.FullName.ToLower().EndsWith(".dll"))
-                        domain.Load(v.FullName);
-                }
-                return domain;
-            }
-        }
-
         internal static void CleanUpSeedFolder()
         {
             var folders = Directory.GetDirectories(Client.Infrastructure.Paths.DatabaseSEEDPath);
@@ -51,13 +19,13 @@ namespace PriraVik.Installer.CustomActions.ImportedCode
             {
                 //keep only the seed folders that still exist
                 var path = Path.GetDirectoryName(item.Path);
-                if (Directory.Exists(item.Path))
-                    list.Add(item.Path.Replace("\\\\", "\\").Trim());
+                if (Directory.Exists(path))
+                    list.Add(Path.GetFullPath(path).TrimEnd(Path.DirectorySeparatorChar));
             }
             foreach (var s in folders)
             {
                 //just examine seed path folders (not files)
-                if (!list.Contains(s))
+                if (!list.Contains(Path.GetFullPath(s).TrimEnd(Path.DirectorySeparatorChar)))
                 {
                     TryDeleteFolder(s);
                 }
@@ -127,7 +95,6 @@ namespace PriraVik.Installer.CustomActions.ImportedCode
             try
             {
                 ZipFile.ExtractToDirectory(fileName, tempFolder);
-                var tempDomain = MyDomain;
                 
                 try
                 {
@@ -144,7 +111,7 @@ namespace PriraVik.Installer.CustomActions.ImportedCode
                     try
                     {
                         var folder = dll.Replace("\\\\", "\\");
-                        var asm = tempDomain.Load(folder);
+                        var asm = Assembly.LoadFrom(folder);
                         foreach (Type type in asm.GetTypes())
                         {
                             try
@@ -180,9 +147,6 @@ namespace PriraVik.Installer.CustomActions.ImportedCode
                         LogModuleInstall("Error installing id: " + item.SeedID + "\n" + ex.Message);
                     }
                 }
-
-                Console.WriteLine("Dispose App Domain");
-                AppDomain.Unload(tempDomain);           
             }
             catch (Exception ex)
             {
