@@ -417,11 +417,11 @@ namespace PriraVik.Encryption
 
         private string GetEncryptionKey(string key, string fileName)
         {
-            var extension = "\\";
+            var lastSeparator = fileName.LastIndexOfAny(new[] { '\\', Path.DirectorySeparatorChar });
             var firstDot = ".";
             if (string.IsNullOrEmpty(key))
             {
-                key = fileName.Substring(fileName.LastIndexOf(extension) + 1, fileName.IndexOf(firstDot, fileName.LastIndexOf(extension) + 1) - fileName.LastIndexOf(extension) - 1);
+                key = fileName.Substring(lastSeparator + 1, fileName.IndexOf(firstDot, lastSeparator + 1) - lastSeparator - 1);
             }
 
             return key;

@@ -65,12 +65,11 @@ namespace PriraVik.UpdateEngine.Tests
 
         public ZipBuilder Xml<T>(string entry, T value)
         {
-            var sb = new StringBuilder();
-            using (var writer = new StringWriter(sb))
+            using (var ms = new MemoryStream())
             {
-                new XmlSerializer(typeof(T)).Serialize(writer, value);
+                new XmlSerializer(typeof(T)).Serialize(ms, value);
+                return Add(entry, ms.ToArray());
             }
-            return Add(entry, sb.ToString());
         }
 
         public ZipBuilder Zip(string entry, ZipBuilder inner)

@@ -92,5 +92,35 @@ namespace PriraVik.UpdateEngine.Tests
             Assert.False(File.Exists(Settings("ModuleCatalog.XML")));
             Assert.True(File.Exists(Settings("Help/InstalledHelpCatalog.XML")));
         }
+
+        [Fact]
+        public void BlockedModuleIsLeftAloneByUpdates()
+        {
+            BlockedModuleUpdates.Add("other", "Other");
+            BlockedModuleUpdates.Add(ModuleID, "Mod");
+            BlockedModuleUpdates.Add(ModuleID, "Mod renamed");
+            BlockedModuleUpdates.DeleteBlockedItem("other");
+            Assert.Equal("Mod renamed", BlockedModuleUpdates.GetBlocked().Single().ModuleName);
+
+            var bundle = new RepositoryBundle();
+            AddModule(bundle, "1.0.0.0");
+            new UpdateFromZIP(bundle.Save(Path.Combine(Root, "b1.zip"))).UpdateAll(new UpdateOptions());
+            var modules = new ModuleCatalog();
+            modules.Load();
+            Assert.Empty(modules.Modules);
+
+            BlockedModuleUpdates.DeleteBlockedItem(ModuleID);
+            new UpdateFromZIP(bundle.Save(Path.Combine(Root, "b2.zip"))).UpdateAll(new UpdateOptions());
+            modules.Load();
+            Assert.Single(modules.Modules);
+
+            BlockedModuleUpdates.Add(ModuleID, "Mod");
+            bundle = new RepositoryBundle();
+            AddModule(bundle, "2.0.0.0");
+            new UpdateFromZIP(bundle.Save(Path.Combine(Root, "b3.zip"))).UpdateAll(new UpdateOptions());
+            modules.Load();
+            var module = modules.Modules.Single();
+            Assert.Equal("module 1.0.0.0", File.ReadAllText(Path.Combine(module.Folder, module.FileName)));
+        }
     }
 }

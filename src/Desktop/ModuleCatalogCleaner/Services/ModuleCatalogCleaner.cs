@@ -8,7 +8,7 @@ using PriraVik.Client.Infrastructure.Modules;
 
 namespace PriraVik.Desktop.ModuleCatalogCleaner.Services
 {
-    class ModuleCatalogCleaner
+    class ModuleCatalogCleaner : Client.Infrastructure.Services.IModuleCatalogCleaner
     {
         private string pelvavioLocationProviderID = "99acfd9e-5ae9-408e-93e9-696dc88dc58c";
 

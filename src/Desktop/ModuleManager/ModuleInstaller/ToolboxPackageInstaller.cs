@@ -267,7 +267,7 @@ namespace PriraVik.Desktop.ModuleManager.ModuleInstaller
                                     {
                                         sw.WriteLine(m.Folder);
                                     }
-                                    else if(m.Folder.Contains(Paths.ModulePath) && m.Folder != Paths.ModulePath && File.Exists(m.Folder + @"\" + m.FileName))
+                                    else if(m.Folder.Replace(@"\\", @"\").Contains(Paths.ModulePath.Replace(@"\\", @"\")) && m.Folder.Replace(@"\\", @"\") != Paths.ModulePath.Replace(@"\\", @"\") && File.Exists(m.Folder + @"\" + m.FileName))
                                     {
                                         // adding this check here to protect against removing needed shell files if just an assembly added to TB root folder.
                                         sw.WriteLine(m.Folder);

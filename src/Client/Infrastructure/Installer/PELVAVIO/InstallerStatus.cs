@@ -137,6 +137,9 @@ namespace PriraVik.Client.Infrastructure.Installer.PELVAVIO
             MIBEVIOMigration = temp.MIBEVIOMigration;
             MIBEVIOMigrationExecuted = temp.MIBEVIOMigrationExecuted;
             Configuration = temp.Configuration;
+            CreateConNote = temp.CreateConNote;
+            ImportPELVAVIOSettings = temp.ImportPELVAVIOSettings;
+            CreatePELVAVIOSenders = temp.CreatePELVAVIOSenders;
         }
         static string path
         {
