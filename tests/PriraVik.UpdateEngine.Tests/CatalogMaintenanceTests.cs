@@ -16,17 +16,9 @@ namespace PriraVik.UpdateEngine.Tests
 {
     public class CatalogMaintenanceTests : SettingsFolderTest
     {
-        private static ModuleCatalog Catalog()
-        {
-            var catalog = new ModuleCatalog();
-            catalog.Load();
-            return catalog;
-        }
-
         private void Install(string moduleID, string version)
         {
-            var packages = new List<InstallPackage> { new InstallPackage { ExtractFileName = "Mod.dll", ModuleName = moduleID, VersionNumber = version, AssemblyName = "Mod.dll" } };
-            var zip = new ZipBuilder().Xml("package.config", packages).Add("Mod.dll", version).Save(Path.Combine(Root, Guid.NewGuid() + ".zip"));
+            var zip = ModulePackage(moduleID, version).Save(Path.Combine(Root, Guid.NewGuid() + ".zip"));
             var log = new StringBuilder();
             var download = new DownloadFile { FileType = DownloadItemType.Module, DownloadPath = zip, ModuleID = moduleID, Name = moduleID, Version = new ModuleVersion(version) };
             Assert.False(new ToolboxPackageInstaller().InstallModules(new List<DownloadFile> { download }, ref log).Single().Error);
@@ -40,25 +32,25 @@ namespace PriraVik.UpdateEngine.Tests
             var installer = new ToolboxPackageInstaller();
 
             installer.UpdateModulesRepository("mod", "repo-9");
-            var catalog = Catalog();
+            var catalog = LoadModuleCatalog();
             Assert.All(catalog.Modules.Where(m => m.PackageGroupID == "mod"), m => Assert.Equal("repo-9", m.RepositoryID));
             Assert.Equal("repo-9", catalog.InstalledPackageGroups.Single(g => g.ModuleID == "mod").RepositoryID);
             Assert.Equal("", catalog.InstalledPackageGroups.Single(g => g.ModuleID == "other").RepositoryID);
             installer.ResetRepositoriyIDs();
-            Assert.All(Catalog().InstalledPackages, p => Assert.Equal("", p.RepositoryID));
+            Assert.All(LoadModuleCatalog().InstalledPackages, p => Assert.Equal("", p.RepositoryID));
 
             new UpdateFromZIP(new RepositoryBundle().Save(Path.Combine(Root, "b.zip"))).BackDateModuleCatalog();
-            Assert.All(Catalog().InstalledPackageGroups, g => Assert.Equal("0.0.0.0", g.Version.ToString()));
+            Assert.All(LoadModuleCatalog().InstalledPackageGroups, g => Assert.Equal("0.0.0.0", g.Version.ToString()));
 
             installer.DisableModules("mod");
             installer.DisableModules("nothing-installed");
-            Assert.False(Catalog().Modules.Single(m => m.PackageGroupID == "mod").Enabled);
-            Assert.True(Catalog().Modules.Single(m => m.PackageGroupID == "other").Enabled);
+            Assert.False(LoadModuleCatalog().Modules.Single(m => m.PackageGroupID == "mod").Enabled);
+            Assert.True(LoadModuleCatalog().Modules.Single(m => m.PackageGroupID == "other").Enabled);
 
-            var folder = Catalog().Modules.Single(m => m.PackageGroupID == "mod").Folder;
+            var folder = LoadModuleCatalog().Modules.Single(m => m.PackageGroupID == "mod").Folder;
             installer.DeleteInstalledModule("nothing-installed");
             installer.DeleteInstalledModule("mod");
-            catalog = Catalog();
+            catalog = LoadModuleCatalog();
             Assert.DoesNotContain(catalog.Modules, m => m.PackageGroupID == "mod");
             Assert.DoesNotContain(catalog.InstalledPackageGroups, g => g.ModuleID == "mod");
             Assert.Single(catalog.InstalledPackages);
@@ -70,7 +62,7 @@ namespace PriraVik.UpdateEngine.Tests
         {
             for (var i = 1; i <= 5; i++)
                 Install("mod", "1.0.0." + i);
-            var catalog = Catalog();
+            var catalog = LoadModuleCatalog();
             Assert.Equal(new[] { "1.0.0.2", "1.0.0.3", "1.0.0.4", "1.0.0.5" }, catalog.Modules.Select(m => m.ModuleVersion.ToString()).OrderBy(v => v));
             Assert.False(Directory.Exists(Settings("Modules/mod/1.0.0.1")));
 
@@ -78,14 +70,14 @@ namespace PriraVik.UpdateEngine.Tests
             disabled.InstalledCount = -1;
             catalog.Save();
             new ToolboxPackageInstaller().DeleteOldModules();
-            Assert.Equal(3, Catalog().Modules.Count);
+            Assert.Equal(3, LoadModuleCatalog().Modules.Count);
             Assert.False(Directory.Exists(Settings("Modules/mod/1.0.0.2")));
 
             IModuleCatalogCleaner cleaner = new ModuleCatalogCleaner();
             cleaner.RemoveOldItems("nothing-installed");
-            Assert.Equal(3, Catalog().Modules.Count);
+            Assert.Equal(3, LoadModuleCatalog().Modules.Count);
             cleaner.RemoveOldItems();
-            Assert.Equal(new[] { "1.0.0.4", "1.0.0.5" }, Catalog().Modules.Select(m => m.ModuleVersion.ToString()).OrderBy(v => v));
+            Assert.Equal(new[] { "1.0.0.4", "1.0.0.5" }, LoadModuleCatalog().Modules.Select(m => m.ModuleVersion.ToString()).OrderBy(v => v));
             Assert.False(Directory.Exists(Settings("Modules/mod/1.0.0.3")));
             Directory.CreateDirectory(Settings("Modules/Empty"));
             cleaner.RemoveUnlinkedModuleFolders();

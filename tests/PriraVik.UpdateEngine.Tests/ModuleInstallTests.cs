@@ -16,11 +16,7 @@ namespace PriraVik.UpdateEngine.Tests
     {
         private static ZipBuilder Package(string version)
         {
-            var packages = new List<InstallPackage>
-            {
-                new InstallPackage { ExtractFileName = "Mod.dll", ModuleName = "Mod", VersionNumber = version, AssemblyName = "Mod.dll" }
-            };
-            return new ZipBuilder().Xml("package.config", packages).Add("Mod.dll", "module " + version).Add("Res/strings.txt", "strings " + version);
+            return ModulePackage("Mod", version).Add("Res/strings.txt", "strings " + version);
         }
 
         private DownloadFile Download(string moduleID, string name, ZipBuilder zip, string version = "1.0.0.0")
@@ -34,13 +30,6 @@ namespace PriraVik.UpdateEngine.Tests
                 Version = new ModuleVersion(version),
                 PublishDate = DateTime.Now
             };
-        }
-
-        private static ModuleCatalog Catalog()
-        {
-            var catalog = new ModuleCatalog();
-            catalog.Load();
-            return catalog;
         }
 
         [Fact]
@@ -57,14 +46,14 @@ namespace PriraVik.UpdateEngine.Tests
             Assert.All(results, r => Assert.False(r.Error, r.Message));
             Assert.Equal("strings 1.0.0.0", File.ReadAllText(Settings("Modules/Mod/1.0.0.0/Res/strings.txt")));
             Assert.Equal("value", File.ReadAllText(Settings("Modules/MySettings/Sub/value.cfg")));
-            var catalog = Catalog();
+            var catalog = LoadModuleCatalog();
             Assert.Equal("Settings.MySettings", catalog.Modules.Single(m => m.SettingsModule).AssemblyName);
             Assert.Equal(2, catalog.InstalledPackageGroups.Count);
 
             results = installer.InstallModules(new List<DownloadFile> { Download("mod", "Mod", Package("2.0.0.0"), "2.0.0.0") }, ref log);
 
             Assert.False(results.Single().Error, results[0].Message);
-            catalog = Catalog();
+            catalog = LoadModuleCatalog();
             var mods = catalog.Modules.Where(m => m.PackageGroupID == "mod").ToList();
             Assert.False(mods.Single(m => m.ModuleVersion.ToString() == "1.0.0.0").Enabled);
             Assert.True(mods.Single(m => m.ModuleVersion.ToString() == "2.0.0.0").Enabled);
@@ -111,7 +100,7 @@ namespace PriraVik.UpdateEngine.Tests
             var results = new UpdateFromZIP(file).InstallModules(new List<DownloadFile> { download }, ref log);
 
             Assert.False(results.Single().Error, results[0].Message);
-            var module = Catalog().Modules.Single();
+            var module = LoadModuleCatalog().Modules.Single();
             Assert.True(module.Enabled);
             Assert.Equal("module 1.0.0.0", File.ReadAllText(Path.Combine(module.Folder, "Mod.dll")));
 

@@ -4,6 +4,7 @@ using System.IO;
 using System.IO.Compression;
 using System.Text;
 using System.Xml.Serialization;
+using PriraVik.Client.Infrastructure.Modules;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -28,6 +29,23 @@ namespace PriraVik.UpdateEngine.Tests
         protected string Settings(string relative)
         {
             return Path.Combine(Root, "PriraVik Client", relative);
+        }
+
+        /// <summary>A package.config package of one module file, Mod.dll.</summary>
+        protected static ZipBuilder ModulePackage(string moduleName, string version)
+        {
+            var packages = new List<InstallPackage>
+            {
+                new InstallPackage { ExtractFileName = "Mod.dll", ModuleName = moduleName, VersionNumber = version, AssemblyName = "Mod.dll" }
+            };
+            return new ZipBuilder().Xml("package.config", packages).Add("Mod.dll", "module " + version);
+        }
+
+        protected static ModuleCatalog LoadModuleCatalog()
+        {
+            var catalog = new ModuleCatalog();
+            catalog.Load();
+            return catalog;
         }
 
         protected static T ReadXml<T>(string file)

@@ -17,12 +17,7 @@ namespace PriraVik.UpdateEngine.Tests
 
         private static void AddModule(RepositoryBundle bundle, string version, bool core = true)
         {
-            var package = new List<InstallPackage>
-            {
-                new InstallPackage { ExtractFileName = "Mod.dll", ModuleName = "Mod", VersionNumber = version, AssemblyName = "Mod.dll" }
-            };
-            bundle.Files.Zip("Modules/Mod/Mod_" + version + ".zip",
-                new ZipBuilder().Xml("package.config", package).Add("Mod.dll", "module " + version));
+            bundle.Files.Zip("Modules/Mod/Mod_" + version + ".zip", ModulePackage("Mod", version));
             var group = new OnlinePackageGroup { Version = new ModuleVersion(version), PublishDate = DateTime.Now };
             group.Packages.Add(new OnlinePackageRepositoryItem { FolderName = "Mod", FileName = "Mod_" + version + ".zip", Name = "Mod", PackageID = "pkg-1", Version = new ModuleVersion(version) });
             bundle.Modules.Add(new OnlineModule { ModuleID = ModuleID, ModuleName = "Mod", CoreModule = core, Versions = new List<OnlinePackageGroup> { group } });
