@@ -30,7 +30,7 @@ namespace PriraVik.UpdateEngine.Tests
             bundle.CoreLibraries.Add(new OnlineCoreLibraryItem { FileName = "Old.zip", LibraryName = "Old", LibraryUniqueID = "lib-2", SubFolder = "Old", Retired = true });
             bundle.Files.Zip("CoreLibrary/CoreOne.zip", new ZipBuilder().Add("core.dll", "core").Add("Data/conf.txt", "conf"));
             bundle.Files.Zip("CoreLibrary/Old.zip", new ZipBuilder().Add("old.dll", "old"));
-            foreach (var v in new[] { "1.0.0.1", "1.0.0.2" })
+            foreach (var v in new[] { "1.10.0.0", "1.9.0.5" })
             {
                 bundle.Shells.Add(new ShellRepositoryItem { FileName = "shell" + v + ".zip", ShellVersion = new ModuleVersion(v), PublishDate = DateTime.Now });
                 bundle.Files.Zip("Shells/shell" + v + ".zip", new ZipBuilder().Add("Shell.exe", "shell " + v));
@@ -56,8 +56,8 @@ namespace PriraVik.UpdateEngine.Tests
 
             var shells = new ShellCatalog();
             shells.Load();
-            Assert.Equal("1.0.0.2", shells.ActiveVersion.ToString());
-            Assert.Equal("shell 1.0.0.2", File.ReadAllText(Settings("CoreLibrary/Shell.exe")));
+            Assert.Equal("1.10.0.0", shells.ActiveVersion.ToString());
+            Assert.Equal("shell 1.10.0.0", File.ReadAllText(Settings("CoreLibrary/Shell.exe")));
 
             var help = new HelpFileCatalog();
             help.Load();
