@@ -36,7 +36,7 @@ namespace PriraVik.UpdateEngine.Tests
             eulas.Load();
             Assert.True(eulas.Eulas.Single().FileExists);
 
-            Assert.False(installer.InstallImages(new List<DownloadFile> { File(DownloadItemType.Image, "tempImage_logo.png.image", new byte[] { 2 }) }).First().Error);
+            Assert.False(installer.InstallImages(new List<DownloadFile> { File(DownloadItemType.Image, "tempImage_logo.png.image", new byte[] { 2 }) }).Single().Error);
             Assert.True(System.IO.File.Exists(Settings("Images/logo.png")));
             Assert.Equal("logo.png", ReadXml<List<OnlineImageItem>>(Settings("Images/ImageCatalog.xml")).Single().FileName);
 
@@ -64,7 +64,13 @@ namespace PriraVik.UpdateEngine.Tests
             var log = new StringBuilder();
             var missing = new DownloadFile { FileType = DownloadItemType.HelpFile, DownloadPath = Path.Combine(Root, "none.zip") };
 
-            Assert.Contains("does not exist", installer.InstallHelp(new List<DownloadFile> { missing }).Single().Message);
+            var help = File(DownloadItemType.HelpFile, "guide.txt", new ZipBuilder().Add("guide.txt", "guide").ToBytes());
+            var helpResults = installer.InstallHelp(new List<DownloadFile> { missing, help });
+            Assert.Contains("does not exist", helpResults[0].Message);
+            Assert.Equal(new[] { true, false }, helpResults.Select(r => r.Error));
+            missing.FileType = DownloadItemType.Image;
+            var image = File(DownloadItemType.Image, "logo.png", new byte[] { 2 });
+            Assert.Equal(new[] { true, false }, installer.InstallImages(new List<DownloadFile> { missing, image }).Select(r => r.Error));
             missing.FileType = DownloadItemType.Eula;
             Assert.True(installer.InstallEULAs(new List<DownloadFile> { missing }).Single().Error);
             Assert.True(installer.InstallHelp(null).Single().Error);

@@ -878,6 +878,7 @@ namespace PriraVik.Desktop.ModuleManager.ModuleInstaller
 
             foreach (DownloadFile f in item.Where(k => k.FileType == DownloadItemType.HelpFile))
             {
+                s = new InstallStatus();
                 try
                 {
                     StatusUpdate("Installing " + f.Name + " Help File");
@@ -993,6 +994,7 @@ namespace PriraVik.Desktop.ModuleManager.ModuleInstaller
 
             foreach (DownloadFile f in item.Where(k => k.FileType == DownloadItemType.Eula))
             {
+                s = new InstallStatus();
                 StatusUpdate("Installing " + f.Name + " EULA");
 
                 try
@@ -1122,6 +1124,7 @@ namespace PriraVik.Desktop.ModuleManager.ModuleInstaller
 
             foreach (DownloadFile f in item.Where(k => k.FileType == DownloadItemType.Image))
             {
+                s = new InstallStatus();
                 StatusUpdate("Installing image: " + f.Name);
 
                 try
@@ -1164,8 +1167,6 @@ namespace PriraVik.Desktop.ModuleManager.ModuleInstaller
                             s.Message = "Install failure image: " + fileName + ":  " + e.Message;
                             sbLog.Append(s.Message).Append(Environment.NewLine);
                         }
-
-                        results.Add(s);
                     }
                     else
                     {
