@@ -246,6 +246,7 @@ namespace PriraVik.Desktop.ModuleManager.ModuleInstaller
                 }
             }
 
+            string modulePath = Paths.ModulePath.Replace(@"\\", @"\");
             foreach (string id in idsToDelete)
             {
 
@@ -267,7 +268,7 @@ namespace PriraVik.Desktop.ModuleManager.ModuleInstaller
                                     {
                                         sw.WriteLine(m.Folder);
                                     }
-                                    else if(m.Folder.Replace(@"\\", @"\").Contains(Paths.ModulePath.Replace(@"\\", @"\")) && m.Folder.Replace(@"\\", @"\") != Paths.ModulePath.Replace(@"\\", @"\") && File.Exists(m.Folder + @"\" + m.FileName))
+                                    else if(m.Folder.Replace(@"\\", @"\").Contains(modulePath) && m.Folder.Replace(@"\\", @"\") != modulePath && File.Exists(m.Folder + @"\" + m.FileName))
                                     {
                                         // adding this check here to protect against removing needed shell files if just an assembly added to TB root folder.
                                         sw.WriteLine(m.Folder);
