@@ -111,6 +111,8 @@ namespace PriraVik.Encryption
                 }
                 finally
                 {
+                    Thread.CurrentThread.Priority = ThreadPriority.Normal;
+
                     if (fs != null)
                     {
                         fs.Close();
@@ -156,6 +158,7 @@ namespace PriraVik.Encryption
                 CryptoStream cs = null;
                 RijndaelManaged rm = null;
                 ICryptoTransform encryptor = null;
+                var done = false;
                 try
                 {
                     key = this.GetEncryptionKey(key, fileName);
@@ -190,9 +193,12 @@ namespace PriraVik.Encryption
                     while (i != 0);
 
                     cs.FlushFinalBlock();
+                    done = true;
                 }
                 finally
                 {
+                    Thread.CurrentThread.Priority = ThreadPriority.Normal;
+
                     if (fs != null)
                     {
                         fs.Close();
@@ -218,12 +224,12 @@ namespace PriraVik.Encryption
                         encryptor.Dispose();
                     }
 
-                    fs.Dispose();
-                    cs.Dispose();
-                    mem.Close();
-                    encryptor.Dispose();
+                    fs?.Dispose();
+                    cs?.Dispose();
+                    mem?.Close();
+                    encryptor?.Dispose();
 
-                    if (File.Exists(fileName))
+                    if (done && File.Exists(fileName))
                     {
                         File.Delete(fileName);
                     }
@@ -289,13 +295,14 @@ namespace PriraVik.Encryption
                 CryptoStream cs = null;
                 RijndaelManaged rm = null;
                 ICryptoTransform crypt = null;
+                var done = false;
                 try
                 {
                     key = this.GetEncryptionKey(key, fileName);
 
                     if (decrypt)
                     {
-                        fsOut = new FileStream(fileName.Replace(".enc", ""), FileMode.Create, FileAccess.Write);
+                        fsOut = new FileStream(fileName.Substring(0, fileName.Length - ".enc".Length), FileMode.Create, FileAccess.Write);
                     }
                     else
                     {
@@ -332,9 +339,12 @@ namespace PriraVik.Encryption
                     while (i != 0);
 
                     cs.FlushFinalBlock();
+                    done = true;
                 }
                 finally
                 {
+                    Thread.CurrentThread.Priority = ThreadPriority.Normal;
+
                     if (fsIn != null)
                     {
                         fsIn.Close();
@@ -361,11 +371,11 @@ namespace PriraVik.Encryption
                     }
 
                     fsIn.Dispose();
-                    fsOut.Dispose();
-                    cs.Dispose();
-                    crypt.Dispose();
+                    fsOut?.Dispose();
+                    cs?.Dispose();
+                    crypt?.Dispose();
 
-                    if (deleteFile && File.Exists(fileName))
+                    if (done && deleteFile && File.Exists(fileName))
                     {
                         File.Delete(fileName);
                     }
