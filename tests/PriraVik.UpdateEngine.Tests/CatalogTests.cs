@@ -76,6 +76,10 @@ namespace PriraVik.UpdateEngine.Tests
             Assert.Equal("b", new CoreLibraryRepository().Items.Single().ItemGUID);
             libraries.RemoveLibrary("lib");
             Assert.Empty(new CoreLibraryRepository().Items);
+            File.WriteAllText(Paths.CoreLibraryCatalogPath, "damaged");
+            Assert.Empty(new CoreLibraryRepository().Items);
+            Assert.ThrowsAny<Exception>(() => libraries.Add(new CoreLibarayItem { LibraryGUID = "new" }));
+            Assert.Equal("damaged", File.ReadAllText(Paths.CoreLibraryCatalogPath));
 
             Assert.Empty(LocalSeedList.Load());
             LocalSeedList.Add(new SeedRepositoryItem { Path = "SEEDS\\\\a\\s.dll", Name = "first" });

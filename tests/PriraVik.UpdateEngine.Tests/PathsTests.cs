@@ -51,6 +51,7 @@ namespace PriraVik.UpdateEngine.Tests
         {
             Assert.Equal(Root, Paths.ApplicationDataPath);
             Assert.StartsWith(Root, Paths.ModulePath);
+            Assert.Equal(Paths.SettingsPath + "TransactionStoreSettings.XML", Paths.TransactionStorePath);
             Assert.True(Directory.Exists(Settings("Modules")));
 
             File.WriteAllText(Paths.ModuleCatalogPath, "<catalog />");

@@ -18,11 +18,10 @@ namespace PriraVik.UpdateEngine.Tests
             Directory.CreateDirectory(Settings("CoreLibrary/Plugins/Deep"));
             File.WriteAllText(Settings("CoreLibrary/" + Config),
                 "<configuration><runtime><assemblyBinding><probing privatePath=\"\" /></assemblyBinding></runtime></configuration>");
-            // The shell runs in its own folder: this copy looks for its config there first.
-            File.Copy(Settings("CoreLibrary/" + Config), Config, true);
             File.WriteAllText(Settings("CoreLibrary/Old.exe"), "old");
-            Directory.CreateDirectory(Settings("Shells/New"));
+            Directory.CreateDirectory(Settings("Shells/New/de"));
             File.WriteAllText(Settings("Shells/New/New.exe"), "new");
+            File.WriteAllText(Settings("Shells/New/de/New.resources.dll"), "de");
 
             var status = new ShellLaunchConfiguration();
             status.CurrentShellFiles = new List<string> { Settings("CoreLibrary/Old.exe") };
@@ -30,20 +29,30 @@ namespace PriraVik.UpdateEngine.Tests
             status.NewInstall = true;
             Assert.Equal(Settings("Shells/New"), status.NewInstallShellPath);
 
-            if (installerCopy)
-                new PriraVik.Installer.CustomActions.ImportedCode.ShellLaunchConfiguration().ConfigureShell();
-            else
-                new ShellLaunchConfiguration().ConfigureShell();
-            File.Delete(Config);
+            Action configure = installerCopy
+                ? (Action)new PriraVik.Installer.CustomActions.ImportedCode.ShellLaunchConfiguration().ConfigureShell
+                : new ShellLaunchConfiguration().ConfigureShell;
+            configure();
 
             Assert.False(File.Exists(Settings("CoreLibrary/Old.exe")));
             Assert.Equal("new", File.ReadAllText(Settings("CoreLibrary/New.exe")));
+            Assert.Equal("de", File.ReadAllText(Settings("CoreLibrary/de/New.resources.dll")));
             Assert.False(status.NewInstall);
             Assert.Equal("", status.NewInstallShellPath);
-            Assert.EndsWith("New.exe", Assert.Single(status.CurrentShellFiles));
+            Assert.Equal(2, status.CurrentShellFiles.Count);
             var probing = File.ReadAllText(Settings("CoreLibrary/" + Config));
             Assert.Contains("Plugins", probing);
             Assert.Contains("Deep;", probing);
+
+            // A file that cannot be put in place stops the install, not the start, and the shell stays pending.
+            Directory.CreateDirectory(Settings("Shells/Next/Tools"));
+            File.WriteAllText(Settings("Shells/Next/Tools/Next.dll"), "next");
+            File.WriteAllText(Settings("CoreLibrary/Tools"), "a file where the shell needs a folder");
+            status.NewInstallShellPath = Settings("Shells/Next");
+            status.NewInstall = true;
+            configure();
+            Assert.True(status.NewInstall);
+            Assert.Equal(Settings("Shells/Next"), status.NewInstallShellPath);
         }
     }
 }

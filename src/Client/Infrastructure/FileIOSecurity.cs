@@ -15,8 +15,8 @@ namespace PriraVik.Client.Infrastructure
         {
             try
             {
-                var world = new SecurityIdentifier("S-1-1-0");
-                var rule = new FileSystemAccessRule(world, FileSystemRights.FullControl, AccessControlType.Allow);
+                var users = new SecurityIdentifier(WellKnownSidType.BuiltinUsersSid, null);
+                var rule = new FileSystemAccessRule(users, FileSystemRights.Modify, AccessControlType.Allow);
 
                 var access = File.GetAccessControl(filename);
                 access.AddAccessRule(rule);

@@ -1031,7 +1031,7 @@ namespace PriraVik.Client.Infrastructure
         {
             get
             {
-                return FormatTransactionStorePath("TransactionStoreSettings.XML");
+                return FormatTransactionStorePath(SettingsPath);
             }
         }
 

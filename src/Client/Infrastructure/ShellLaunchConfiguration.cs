@@ -33,10 +33,20 @@ namespace PriraVik.Client.Infrastructure
             {
                 if (s.InstallNewShellPath != null && Directory.Exists(s.InstallNewShellPath))
                 {
-                    UninstallCurrentShell();
-                    CopyShell(s.InstallNewShellPath);
-                    NewInstall = false;
-                    NewInstallShellPath = "";
+                    try
+                    {
+                        UninstallCurrentShell();
+                        CopyShell(s.InstallNewShellPath);
+                        NewInstall = false;
+                        NewInstallShellPath = "";
+                    }
+                    catch (Exception exc)
+                    {
+                        // The new shell stays pending, so the next start installs it again.
+                        e = "";
+                        FormatException(exc, ref e);
+                        Log("Shell install error: " + e);
+                    }
                 }
             }
             if (s.AdjustFileProbes)
@@ -48,7 +58,7 @@ namespace PriraVik.Client.Infrastructure
 
         internal void AdjustProbePath(string appConfigFile)
         {
-            if (!File.Exists(appConfigFile)) return;
+            if (!File.Exists(Paths.CoreLibraryPath + appConfigFile)) return;
             List<string> folders = new List<string>();
             getFolders(Paths.CoreLibraryPath, ref folders);
             string probingDirs = "";
@@ -296,17 +306,18 @@ namespace PriraVik.Client.Infrastructure
             {
                 Log("Installing new shell from: " + path);
                 List<string> installedFiles = new List<string>();
-                // copy out program files first
-                foreach (string f in Directory.GetFiles(path)) 
+                // copy out program files first, each subfolder into the same subfolder of the core library
+                foreach (string f in Directory.GetFiles(path, "*", SearchOption.AllDirectories)) 
                 {
-                    string n = Path.GetFileName(f);
+                    string n = f.Substring(path.Length).TrimStart('\\', '/');
                     string d = Paths.CoreLibraryPath + n;
+                    Directory.CreateDirectory(Path.GetDirectoryName(d));
                     if (File.Exists(d))
                     {
                         TryDelete(d);
                     }
                     File.Copy(f, d);
-                    FileIOSecurity.AdjustReadWriteFile(f);
+                    FileIOSecurity.AdjustReadWriteFile(d);
                     installedFiles.Add(d);
                 }
                 CurrentShellFiles = installedFiles;
@@ -346,7 +357,7 @@ namespace PriraVik.Client.Infrastructure
                 {
                     if (File.GetCreationTime(_shellLaunchLog) < DateTime.Now.AddHours(-8))
                     {
-                        TryDelete(_shellLaunchLog);
+                        File.Delete(_shellLaunchLog);
                     }
                 }
                 using (StreamWriter t = new StreamWriter(_shellLaunchLog, append : true))

@@ -18,34 +18,33 @@ namespace PriraVik.Client.Infrastructure.ModuleRepository
 
         public CoreLibraryRepository()
         {
-            Load();
+            try
+            {
+                Load();
+            }
+            catch (Exception)
+            {
+                // A reader sees an unreadable catalog as empty; Add and RemoveLibrary load it again
+                // and stop with the error instead of writing over it.
+            }
         }
 
         public void Load()
         {
             // Items is reset before reading and is replaced only after a successful deserialize. A
-            // missing or unreadable catalog therefore yields an empty list, with no exception and
-            // no stale entries.
+            // missing catalog therefore yields an empty list with no stale entries; an unreadable
+            // one throws.
             Items = new List<CoreLibarayItem>();
-            try
+            string catalogPath = Paths.CoreLibraryCatalogPath;
+            if (File.Exists(catalogPath))
             {
-                string catalogPath = Paths.CoreLibraryCatalogPath;
-                if (File.Exists(catalogPath))
+                using (StreamReader reader = new StreamReader(catalogPath))
                 {
-                    using (StreamReader reader = new StreamReader(catalogPath))
-                    {
-                        System.Xml.Serialization.XmlSerializer x =
-                        new System.Xml.Serialization.XmlSerializer(Items.GetType());
-                        Items = (List<CoreLibarayItem>)(x.Deserialize(reader));
-                    }
+                    System.Xml.Serialization.XmlSerializer x =
+                    new System.Xml.Serialization.XmlSerializer(Items.GetType());
+                    Items = (List<CoreLibarayItem>)(x.Deserialize(reader));
                 }
             }
-            catch (Exception)
-            {
-
-
-            }
-
         }
 
         public void RemoveLibrary(string id)

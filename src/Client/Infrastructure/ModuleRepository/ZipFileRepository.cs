@@ -74,7 +74,7 @@ namespace PriraVik.Client.Infrastructure.ModuleRepository
             // replaced by the deserialized result.
             List<InstallPackage> x = new List<InstallPackage>();
 
-            using (var fileStream = File.Open(_zipFile, FileMode.Open))
+            using (var fileStream = File.Open(_zipFile, FileMode.Open, FileAccess.Read, FileShare.Read))
             using (var archive = new ZipArchive(fileStream))
             {
                 var innerStream = archive.GetEntry(entryFileName).Open();
@@ -448,10 +448,10 @@ namespace PriraVik.Client.Infrastructure.ModuleRepository
 
         /// <summary>
         /// Extracts each package of the group from Modules/FolderName/FileName into a temp zip
-        /// under Path, named with the current time, and pairs that file with its item. A failing
-        /// package does not stop the loop; its message is collected instead. After every package
-        /// has been tried, any collected messages are thrown as one exception, and the caller then
-        /// receives no list, even for packages that were extracted.
+        /// under Path, named with the current time and a new GUID, and pairs that file with its
+        /// item. A failing package does not stop the loop; its message is collected instead. After
+        /// every package has been tried, any collected messages are thrown as one exception, and
+        /// the caller then receives no list, even for packages that were extracted.
         /// </summary>
         public List<DownloadItem> Download(OnlinePackageGroup p, string Path)
         {
@@ -468,7 +468,7 @@ namespace PriraVik.Client.Infrastructure.ModuleRepository
 
 
                     // Extract it to a file and store it for later.
-                    var tempLocal = Path + "\\temp" + DateTime.Now.ToString("MMddyyyy_hhmmssfffff") + ".zip";
+                    var tempLocal = Path + "\\temp" + DateTime.Now.ToString("MMddyyyy_hhmmssfffff") + "_" + Guid.NewGuid().ToString("N") + ".zip";
                     var tempZip = "Modules/" + item.FolderName + "/" + item.FileName;
                     DownloadFile(tempZip, tempLocal);
                     tmp.file = tempLocal;
@@ -501,7 +501,7 @@ namespace PriraVik.Client.Infrastructure.ModuleRepository
                 downloadedItem.HelpFile = p;
 
                 // Extract it to a file and store it for later.
-                var tempLocal = Path + "\\temp" + DateTime.Now.ToString("MMddyyyy_hhmmssfffff") + ".zip";
+                var tempLocal = Path + "\\temp" + DateTime.Now.ToString("MMddyyyy_hhmmssfffff") + "_" + Guid.NewGuid().ToString("N") + ".zip";
                 var tempZip = "Help/" + p.FileName;
                 DownloadFile(tempZip, tempLocal);
                 downloadedItem.file = tempLocal;
@@ -533,7 +533,7 @@ namespace PriraVik.Client.Infrastructure.ModuleRepository
                 downloadedItem.Seed = p;
 
                 // Extract it to a file and store it for later.
-                var tempLocal = Path + "\\temp" + DateTime.Now.ToString("MMddyyyy_hhmmssfffff") + ".zip";
+                var tempLocal = Path + "\\temp" + DateTime.Now.ToString("MMddyyyy_hhmmssfffff") + "_" + Guid.NewGuid().ToString("N") + ".zip";
                 var tempZip = "SEEDS/" + p.FileName;
                 DownloadFile(tempZip, tempLocal);
                 downloadedItem.file = tempLocal;

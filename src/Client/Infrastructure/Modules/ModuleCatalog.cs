@@ -250,8 +250,9 @@ namespace PriraVik.Client.Infrastructure.Modules
                     return destPath;
                 }
             }
-            catch (Exception) 
+            catch (Exception e) 
             {
+                throw new Exception("Unable to back up the module catalog before saving it.  Error: " + e.Message, e);
             }
             return "";
         }

@@ -22,15 +22,15 @@ namespace PriraVik.Client.Infrastructure.Services
 
         public CoreInstallOnStartup()
         {
-            string get = Paths.SettingsPath + CoreInstallOnStartup.CoreLogFile;
+            string get = Paths.LoggingPath + CoreInstallOnStartup.CoreLogFile;
 
-            if (File.Exists(Paths.SettingsPath + CoreInstallOnStartup.CoreLogFile))
+            if (File.Exists(get))
             {
-                if (File.GetCreationTime(CoreLogFile) < DateTime.Now.AddHours(-12))
+                if (File.GetCreationTime(get) < DateTime.Now.AddHours(-12))
                 {
                     StringBuilder b = new StringBuilder();
 
-                    this.tryDelete(CoreLogFile, ref b);
+                    this.tryDelete(get, ref b);
                     Log("Core Install Started: " + DateTime.Now.ToString());
                 }
             }
@@ -273,7 +273,7 @@ namespace PriraVik.Client.Infrastructure.Services
             foreach (string library in coreLibraryFiles)
             {
                 StringBuilder sb_innards = new StringBuilder();
-                string tempPath = Paths.ModulePath + TempModulePath + DateTime.Now.ToString("MMddyyyhhmmssfffff_" + Guid.NewGuid().ToString());
+                string tempPath = Paths.ModulePath + TempModulePath + DateTime.Now.ToString("MMddyyyhhmmssfffff_") + Guid.NewGuid().ToString();
 
                 try
                 {

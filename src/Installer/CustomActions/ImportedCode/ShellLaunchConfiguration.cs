@@ -35,10 +35,19 @@ namespace PriraVik.Installer.CustomActions.ImportedCode
 
             if (shellInstallStatus.InstallNewShell && shellInstallStatus.InstallNewShellPath != null && Directory.Exists(shellInstallStatus.InstallNewShellPath))
             {
-                UninstallCurrentShell();
-                CopyShell(shellInstallStatus.InstallNewShellPath);
-                NewInstall = false;
-                NewInstallShellPath = "";
+                try
+                {
+                    UninstallCurrentShell();
+                    CopyShell(shellInstallStatus.InstallNewShellPath);
+                    NewInstall = false;
+                    NewInstallShellPath = "";
+                }
+                catch (Exception ex)
+                {
+                    // The new shell stays pending, so the next start installs it again.
+                    var s = ""; FormatException(ex, ref s);
+                    Log("Shell install error: " + s);
+                }
             }
 
             if (shellInstallStatus.AdjustFileProbes)
@@ -305,10 +314,11 @@ namespace PriraVik.Installer.CustomActions.ImportedCode
             {
                 Log("Installing new shell from: " + path);
                 List<string> list = new List<string>();
-                foreach (var n in Directory.GetFiles(path))
+                foreach (var n in Directory.GetFiles(path, "*", SearchOption.AllDirectories))
                 {
-                    var file = Path.GetFileName(n);
+                    var file = n.Substring(path.Length).TrimStart('\\', '/');
                     var target = Client.Infrastructure.Paths.CoreLibraryPath + file;
+                    Directory.CreateDirectory(Path.GetDirectoryName(target));
                     if (File.Exists(target))
                         TryDelete(target);
                     
@@ -344,7 +354,7 @@ namespace PriraVik.Installer.CustomActions.ImportedCode
                 if (File.Exists(_shellLaunchLog))
                 {
                     if (File.GetCreationTime(_shellLaunchLog) < DateTime.Now.AddHours(-8))
-                        TryDelete(_shellLaunchLog);
+                        File.Delete(_shellLaunchLog);
                 }
 
                 using (StreamWriter sw = new StreamWriter(_shellLaunchLog, true))
