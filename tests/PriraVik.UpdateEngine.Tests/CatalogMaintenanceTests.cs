@@ -69,6 +69,9 @@ namespace PriraVik.UpdateEngine.Tests
             var disabled = catalog.Modules.Single(m => m.ModuleVersion.ToString() == "1.0.0.2");
             disabled.InstalledCount = -1;
             catalog.Save();
+            var log = new StringBuilder();
+            new ToolboxPackageInstaller().DeleteOldModules(ref catalog, ref log);
+            Assert.Equal(4, LoadModuleCatalog().Modules.Count); // saving is left to the caller, as in an install
             new ToolboxPackageInstaller().DeleteOldModules();
             Assert.Equal(3, LoadModuleCatalog().Modules.Count);
             Assert.False(Directory.Exists(Settings("Modules/mod/1.0.0.2")));
@@ -91,10 +94,12 @@ namespace PriraVik.UpdateEngine.Tests
                 File.WriteAllText(zip, "shell");
                 shells.AddShell(new ShellCatalogItem { ShellCompressedFile = zip, ShellVersion = new ModuleVersion(1, 0, 0, i) });
             }
+            shells.ActiveVersion = new ModuleVersion(1, 0, 0, 2); // rolled back
             shells.Save();
             new ModuleCatalogCleaner().CleanShells(1);
             shells.Load();
-            Assert.Equal("1.0.0.3", shells.ShellVersions.Single().ShellVersion.ToString());
+            Assert.Equal(new[] { "1.0.0.3", "1.0.0.2" }, shells.ShellVersions.Select(s => s.ShellVersion.ToString()));
+            Assert.True(File.Exists(Settings("Shells/v2.ZIP")));
             Assert.False(File.Exists(Settings("Shells/v1.ZIP")));
         }
     }

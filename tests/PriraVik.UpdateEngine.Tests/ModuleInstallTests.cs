@@ -41,8 +41,11 @@ namespace PriraVik.UpdateEngine.Tests
             var log = new StringBuilder();
             var installer = new ToolboxPackageInstaller();
 
-            var results = installer.InstallModules(new List<DownloadFile> { Download("mod", "Mod", Package("1.0.0.0")), Download("set", "My Settings", settings) }, ref log);
+            var help = Download("help", "Help", new ZipBuilder().Add("help.txt", "help"));
+            help.FileType = DownloadItemType.HelpFile;
+            var results = installer.InstallModules(new List<DownloadFile> { Download("mod", "Mod", Package("1.0.0.0")), help, Download("set", "My Settings", settings) }, ref log);
 
+            Assert.Equal(2, results.Count);
             Assert.All(results, r => Assert.False(r.Error, r.Message));
             Assert.Equal("strings 1.0.0.0", File.ReadAllText(Settings("Modules/Mod/1.0.0.0/Res/strings.txt")));
             Assert.Equal("value", File.ReadAllText(Settings("Modules/MySettings/Sub/value.cfg")));
@@ -97,7 +100,8 @@ namespace PriraVik.UpdateEngine.Tests
             var log = new StringBuilder();
             var download = new DownloadFile { FileType = DownloadItemType.Module, SubFolder = "Mod", FileName = "Mod.zip", ModuleID = "mod", Name = "Mod", Version = new ModuleVersion(1, 0, 0, 0) };
 
-            var results = new UpdateFromZIP(file).InstallModules(new List<DownloadFile> { download }, ref log);
+            var help = new DownloadFile { FileType = DownloadItemType.HelpFile, SubFolder = "Help", FileName = "help.zip", Name = "Help" };
+            var results = new UpdateFromZIP(file).InstallModules(new List<DownloadFile> { download, help }, ref log);
 
             Assert.False(results.Single().Error, results[0].Message);
             var module = LoadModuleCatalog().Modules.Single();

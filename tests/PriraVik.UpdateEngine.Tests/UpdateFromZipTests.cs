@@ -69,7 +69,9 @@ namespace PriraVik.UpdateEngine.Tests
             modules.Load();
             Assert.Equal("1.0.0.0", modules.Modules.Single(m => m.Enabled).ModuleVersion.ToString());
 
-            new UpdateFromZIP(FullBundle("b2.zip", "2.0.0.0")).UpdateAll(new UpdateOptions());
+            var second = FullBundle("b2.zip", "2.0.0.0");
+            using (File.OpenRead(second))   // a reader elsewhere holds the bundle open
+                new UpdateFromZIP(second).UpdateAll(new UpdateOptions());
             modules.Load();
             var enabled = modules.Modules.Single(m => m.Enabled);
             Assert.Equal("2.0.0.0", enabled.ModuleVersion.ToString());

@@ -205,6 +205,8 @@ namespace PriraVik.Installer.CustomActions
                     );
             }
 
+            moduleCatalog.Save();
+
             var logFile = Paths.LoggingPath + "ModuleCatalogZIPUpdateInstall.log";
 
 
@@ -256,7 +258,7 @@ namespace PriraVik.Installer.CustomActions
                 Log("Decompressing Module Catalog");
 
                 var decompressedFileList = new List<DecompressedDownloadedFile>();
-                foreach (var item in files)
+                foreach (var item in files.Where(k => k.FileType == DownloadItemType.Module))
                 {
 
                     Log("Decompressing Module: " + item.Name);
@@ -349,8 +351,8 @@ namespace PriraVik.Installer.CustomActions
             {
                 return Paths.ModulePath +
                         @"GarbageTempModule_" +
-                        DateTime.Now.ToString("MMddyyyhhmmssfffff_" +
-                         Guid.NewGuid().ToString());
+                        DateTime.Now.ToString("MMddyyyhhmmssfffff_") +
+                         Guid.NewGuid().ToString();
             }
         }
 
@@ -360,8 +362,8 @@ namespace PriraVik.Installer.CustomActions
             {
                 return Paths.DownloadPath +
                         @"GarbageTempModule_" +
-                        DateTime.Now.ToString("MMddyyyhhmmssfffff_" +
-                            Guid.NewGuid().ToString());
+                        DateTime.Now.ToString("MMddyyyhhmmssfffff_") +
+                            Guid.NewGuid().ToString();
             }
         }
 
@@ -371,8 +373,8 @@ namespace PriraVik.Installer.CustomActions
             var cInstall = new CoreInstallOnStartup();
             var tempFolder = Paths.ModulePath +
                         @"GarbageTempModule_" +
-                        DateTime.Now.ToString("MMddyyyhhmmssfffff_" +
-                         Guid.NewGuid().ToString());
+                        DateTime.Now.ToString("MMddyyyhhmmssfffff_") +
+                         Guid.NewGuid().ToString();
 
 
             var cr = new InstallCoreLibraryItem()
@@ -852,8 +854,6 @@ namespace PriraVik.Installer.CustomActions
                 _installer.DeleteOldModules(ref catalog, ref sb);
 
                 _installer.EnablePackageIDs(installedPackageIDs, ref catalog, ref sb);
-
-                return result;
             }
             catch (Exception e)
             {
@@ -1000,8 +1000,9 @@ namespace PriraVik.Installer.CustomActions
                 {
                     settingFile = (ModuleSettingsFile)settingsSerializer.Deserialize(file);
                 }
-                catch (Exception)
+                catch (Exception e)
                 {
+                    throw new Exception("Unable to read settings file: " + destFile + "  Error: " + e.Message, e);
                 }
 
             }
@@ -1071,8 +1072,9 @@ namespace PriraVik.Installer.CustomActions
                 {
                     packageFile = (List<InstallPackage>)packageSerializer.Deserialize(file);
                 }
-                catch (Exception)
+                catch (Exception e)
                 {
+                    throw new Exception("Unable to read package list: " + destFile + "  Error: " + e.Message, e);
                 }
 
             }
@@ -1092,15 +1094,16 @@ namespace PriraVik.Installer.CustomActions
 
             if (settingFile.NotifyActionExecution)
             {
-                var notificationForm = new Form() { TopMost = true };
-
-                MessageBox.Show(notificationForm,
-                                 caption: "Module Install",
-                                 text: settingFile.NotifyActionMessage,
-                                 icon: MessageBoxIcon.Asterisk,
-                                 buttons: MessageBoxButtons.OK,
-                                 defaultButton: MessageBoxDefaultButton.Button1
-                                 );
+                using (var notificationForm = new Form() { TopMost = true })
+                {
+                    MessageBox.Show(notificationForm,
+                                     caption: "Module Install",
+                                     text: settingFile.NotifyActionMessage,
+                                     icon: MessageBoxIcon.Asterisk,
+                                     buttons: MessageBoxButtons.OK,
+                                     defaultButton: MessageBoxDefaultButton.Button1
+                                     );
+                }
             }
 
             foreach (var runner in settingFile.ExecutionActions)
@@ -1117,14 +1120,15 @@ namespace PriraVik.Installer.CustomActions
                     {
                         verb = ""; //MSI files are started without runas
                     }
-                    var p = new Process();
+                    using (var p = new Process())
+                    {
+                        p.StartInfo = new ProcessStartInfo();
+                        p.StartInfo.FileName = exc;
+                        p.StartInfo.Verb = verb;
+                        p.Start();
 
-                    p.StartInfo = new ProcessStartInfo();
-                    p.StartInfo.FileName = exc;
-                    p.StartInfo.Verb = verb;
-                    p.Start();
-
-                    p.WaitForExit();
+                        p.WaitForExit();
+                    }
                     Log("executed action has completed.");
 
                 }
@@ -1146,7 +1150,7 @@ namespace PriraVik.Installer.CustomActions
 
             try
             {
-                using (FileStream zipToOpen = File.Open(_ZipFile, FileMode.Open))
+                using (FileStream zipToOpen = File.Open(_ZipFile, FileMode.Open, FileAccess.Read, FileShare.Read))
                 {
                     var archive = new ZipArchive(zipToOpen);
                     var innerArchive = new ZipArchive(archive. //archive 

@@ -217,6 +217,8 @@ namespace PriraVik.Desktop.ModuleCatalogCleaner.Services
                 for (int i = toKeep; i < shells.Count(); i++)
                 {
                     var shell = shells[i];
+                    if (shell.ShellVersion.CompareTo(active) == 0)
+                        continue;
                     this.Log("Cleaning up shell  version `" + shell.ShellVersion.ToString() + "`");
                     this.TryDelete(shell.ShellCompressedFile);
                 }

@@ -86,7 +86,7 @@ namespace PriraVik.Desktop.ModuleManager.ModuleInstaller
 
                 StatusUpdate("Decompressing Module Catalog");
                 List<DecompressedDownloadedFile> decompressedFiles = new List<DecompressedDownloadedFile>();
-                foreach (DownloadFile f in files)
+                foreach (DownloadFile f in files.Where(k => k.FileType == DownloadItemType.Module))
                 {
                     StatusUpdate("Decompressing Module: " + f.Name);
                     DecompressedDownloadedFile d = DecompressDownloadedFile(f, ref sbLog);
@@ -458,7 +458,6 @@ namespace PriraVik.Desktop.ModuleManager.ModuleInstaller
                     }
                 }
             }
-            catalog.Save();
         }
 
         public void DisableAssemblies(string fileName, string moduleName, ref ModuleCatalog catalog)
@@ -617,7 +616,7 @@ namespace PriraVik.Desktop.ModuleManager.ModuleInstaller
             if (file == null) { return d; }
             string fileName = CreateTempCopy(file.DownloadPath);
 
-            string decompressionPath = Client.Infrastructure.Paths.ModulePath + TempModulePath + System.DateTime.Now.ToString("MMddyyyhhmmssfffff_" + System.Guid.NewGuid().ToString()) + @"\";
+            string decompressionPath = Client.Infrastructure.Paths.ModulePath + TempModulePath + System.DateTime.Now.ToString("MMddyyyhhmmssfffff_") + System.Guid.NewGuid().ToString() + @"\";
             sbLog.Append(file.Name + " decompression started to: ").Append(Environment.NewLine);
             sbLog.Append("\t").Append(decompressionPath).Append(Environment.NewLine);
             try
@@ -807,7 +806,10 @@ namespace PriraVik.Desktop.ModuleManager.ModuleInstaller
 
             if (settingFile.NotifyActionExecution)
             {
-                MessageBox.Show(new Form { TopMost = true }, settingFile.NotifyActionMessage, "Module Install", MessageBoxButtons.OK, MessageBoxIcon.Information, MessageBoxDefaultButton.Button1);
+                using (Form owner = new Form { TopMost = true })
+                {
+                    MessageBox.Show(owner, settingFile.NotifyActionMessage, "Module Install", MessageBoxButtons.OK, MessageBoxIcon.Information, MessageBoxDefaultButton.Button1);
+                }
             }
 
             foreach (string s in settingFile.ExecutionActions)
@@ -823,12 +825,14 @@ namespace PriraVik.Desktop.ModuleManager.ModuleInstaller
                     sbLog.Append("Executing action: " + actionPath + " with wait for exit").Append(Environment.NewLine);
                     string verb = "runas";
                     if (s.ToUpper().EndsWith(".MSI")) { verb = ""; }
-                    Process p = new Process();
-                    p.StartInfo = new ProcessStartInfo();
-                    p.StartInfo.FileName = actionPath;
-                    p.StartInfo.Verb = verb;
-                    p.Start();
-                    p.WaitForExit();
+                    using (Process p = new Process())
+                    {
+                        p.StartInfo = new ProcessStartInfo();
+                        p.StartInfo.FileName = actionPath;
+                        p.StartInfo.Verb = verb;
+                        p.Start();
+                        p.WaitForExit();
+                    }
                     sbLog.Append("executed action has completed.").Append(Environment.NewLine);
                 }
                 catch (Exception e)
@@ -887,7 +891,7 @@ namespace PriraVik.Desktop.ModuleManager.ModuleInstaller
                     {
                         string fileName = CreateTempCopy(f.DownloadPath);
 
-                        string path = Paths.ModulePath + TempModulePath + System.DateTime.Now.ToString("MMddyyyhhmmssfffff_" + System.Guid.NewGuid().ToString()) + @"\";
+                        string path = Paths.ModulePath + TempModulePath + System.DateTime.Now.ToString("MMddyyyhhmmssfffff_") + System.Guid.NewGuid().ToString() + @"\";
                         try
                         {
                             if (!(Directory.Exists(path))) { Directory.CreateDirectory(path); }
@@ -902,6 +906,7 @@ namespace PriraVik.Desktop.ModuleManager.ModuleInstaller
                             ZipFile.ExtractToDirectory(fileName, path);
                             sbLog.Append("2nd decompression complete.").Append(Environment.NewLine);
                         }
+                        tryDeleteFile(fileName);
 
                         string helpFolder = Paths.HelpPath + @"\" + f.ModuleID + @"\";
 
@@ -1294,7 +1299,7 @@ namespace PriraVik.Desktop.ModuleManager.ModuleInstaller
                 {
                     f = (ModuleSettingsFile)serializer.Deserialize(sr);
                 }
-                catch (Exception) { }
+                catch (Exception e) { throw new Exception("Unable to read settings file: " + path + "  Error: " + e.Message, e); }
             }
 
             if (f.Folder == null || f.Folder == "")
@@ -1321,7 +1326,7 @@ namespace PriraVik.Desktop.ModuleManager.ModuleInstaller
                 {
                     o = (List<InstallPackage>)serializer.Deserialize(sr);
                 }
-                catch (Exception) { }
+                catch (Exception e) { throw new Exception("Unable to read package list: " + path + "  Error: " + e.Message, e); }
             }
             return o;
         }

@@ -66,6 +66,7 @@ namespace PriraVik.Installer.CustomActions.ImportedCode
             byte[] ba = File.ReadAllBytes(file);
 
             newDomain.Load(ba);
+            AppDomain.Unload(newDomain);
         }
 
         private static void Ad2_AssemblyLoad(object sender, AssemblyLoadEventArgs args)
