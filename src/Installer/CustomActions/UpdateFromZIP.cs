@@ -135,20 +135,20 @@ namespace PriraVik.Installer.CustomActions
 
         void DeleteDownloadPath()
         {
-            var temp1 = Paths.DownloadPath;
-            var temp2 = Paths.ModulePath;
-            var temp4 = Paths.DatabaseSEEDPath;
+            var downloadFolder = Paths.DownloadPath;
+            var moduleFolder = Paths.ModulePath;
+            var seedFolder = Paths.DatabaseSEEDPath;
 
 
 
-            var list1 = Directory.GetFiles(temp1);       //clean downloads
-            foreach (var file in list1)
+            var downloads = Directory.GetFiles(downloadFolder);       //clean downloads
+            foreach (var file in downloads)
             {
                 tryDeleteFile(file);
             }
 
-            var list2 = Directory.GetDirectories(temp2); //clean module path temprorary
-            foreach (var folder in list2)
+            var moduleFolders = Directory.GetDirectories(moduleFolder); //clean module path temprorary
+            foreach (var folder in moduleFolders)
             {
                 if (folder.Contains("GarbageTempModule") || folder.Contains("TempHelp"))
                 {
@@ -157,8 +157,8 @@ namespace PriraVik.Installer.CustomActions
             }
 
 
-            var list4 = Directory.GetFiles(temp4);       //DB Seed folder
-            foreach (var file in list4)
+            var seedFiles = Directory.GetFiles(seedFolder);       //DB Seed folder
+            foreach (var file in seedFiles)
             {
                 if (file.Contains("temp"))
                 {
@@ -187,7 +187,6 @@ namespace PriraVik.Installer.CustomActions
 
             var moduleCatalog = new ModuleCatalog();
             moduleCatalog.Load();
-            var decompressedFileList = new List<DecompressedDownloadedFile>();
 
             foreach (var item in files)
             {
@@ -197,7 +196,7 @@ namespace PriraVik.Installer.CustomActions
                                             , ref sbLog
                                         );
 
-                var installResult = InstallDecompressedModule
+                InstallDecompressedModule
                     (
                           decompressedFile
                         , ref moduleCatalog
@@ -350,20 +349,9 @@ namespace PriraVik.Installer.CustomActions
             get
             {
                 return Paths.ModulePath +
-                        @"GarbageTempModule_" +
+                        ToolboxPackageInstaller.TempModulePath +
                         DateTime.Now.ToString("MMddyyyhhmmssfffff_") +
                          Guid.NewGuid().ToString();
-            }
-        }
-
-        private static string GetTempDownloadFile
-        {
-            get
-            {
-                return Paths.DownloadPath +
-                        @"GarbageTempModule_" +
-                        DateTime.Now.ToString("MMddyyyhhmmssfffff_") +
-                            Guid.NewGuid().ToString();
             }
         }
 
@@ -371,10 +359,7 @@ namespace PriraVik.Installer.CustomActions
                                         , ref StringBuilder sbLog)
         {
             var cInstall = new CoreInstallOnStartup();
-            var tempFolder = Paths.ModulePath +
-                        @"GarbageTempModule_" +
-                        DateTime.Now.ToString("MMddyyyhhmmssfffff_") +
-                         Guid.NewGuid().ToString();
+            var tempFolder = GetTempFile;
 
 
             var cr = new InstallCoreLibraryItem()
@@ -418,7 +403,7 @@ namespace PriraVik.Installer.CustomActions
             var repros = new CoreLibraryRepository();
             repros.RemoveLibrary(cr.LibraryGUID);
 
-            var coreItem1 = new CoreLibarayItem()
+            var installedItem = new CoreLibarayItem()
             {
                 InstallDate = DateTime.Now,
                 ItemGUID = cr.ItemGUID,
@@ -429,10 +414,10 @@ namespace PriraVik.Installer.CustomActions
                 Files = libFiles
             };
 
-            repros.Add(coreItem1);
+            repros.Add(installedItem);
             repros.Save();
 
-            sbLog.Append("\tAdded new core library: " + coreItem1.LibraryName + "  " + coreItem1.LibraryGUID + "  " + coreItem1.Version).Append(Environment.NewLine);
+            sbLog.Append("\tAdded new core library: " + installedItem.LibraryName + "  " + installedItem.LibraryGUID + "  " + installedItem.Version).Append(Environment.NewLine);
 
 
             cInstall.tryDelete(cr.FileName, ref sbLog);
@@ -461,8 +446,6 @@ namespace PriraVik.Installer.CustomActions
             foreach (var coreItem in files)
             {
                 _ZipRepository.AsyncDownload(coreItem);
-
-                var loc = GetTempDownloadFile + ".ZIP";
 
                 InstallCoreLibraryModule(coreItem
                                             , ref sbLog);
@@ -595,7 +578,6 @@ namespace PriraVik.Installer.CustomActions
             var helpItems = _ZipRepository.GetHelpList().OrderBy(k => k.Version);
 
 
-            var helpFiles = new List<DownloadFile>();
             foreach (var item in helpItems)
 
             {
@@ -635,7 +617,6 @@ namespace PriraVik.Installer.CustomActions
         {
             DemandPermissions(Paths.SettingsPath);
             DemandPermissions(Paths.ImagePath);
-            DemandPermissions(Paths.ModulePath);
             DemandPermissions(Paths.ModulePath);
 
             var installer = new ToolboxPackageInstaller();
@@ -692,9 +673,6 @@ namespace PriraVik.Installer.CustomActions
             DemandPermissions(Paths.DatabaseSEEDPath);
 
 
-            var installer = new ToolboxPackageInstaller();
-
-
 
             var SEEDs = _ZipRepository.GetSeedList();
 
@@ -717,7 +695,7 @@ namespace PriraVik.Installer.CustomActions
             (
                   DecompressedDownloadedFile file
                 , ref ModuleCatalog catalog
-                , ref StringBuilder sbLog1
+                , ref StringBuilder sbLog
             )
         {
             var sb = new StringBuilder();
@@ -739,7 +717,7 @@ namespace PriraVik.Installer.CustomActions
                     publishDate = DateTime.Now;
                 }
 
-                var version = new ModuleVersion();
+                ModuleVersion version;
 
                 if (file.File.Version == null) //default this setting in case something calls in here without it
                 {
@@ -865,7 +843,7 @@ namespace PriraVik.Installer.CustomActions
             }
 
 
-            sbLog1.Append(sb.ToString());
+            sbLog.Append(sb.ToString());
             Log(sb.ToString());
 
 
@@ -1203,9 +1181,6 @@ namespace PriraVik.Installer.CustomActions
             var files = new List<DownloadFile>();
 
 
-            var modules = new List<OnlineModule>();
-
-
             var blockedCount = 0;
 
 
@@ -1225,7 +1200,7 @@ namespace PriraVik.Installer.CustomActions
 
             //********************** loop through all modules and generate a list of
             //modules to install or update ***********************
-            modules = _ZipRepository.GetModuleList();
+            var modules = _ZipRepository.GetModuleList();
             //CORE modules INSTALL, exists in catalog or disabled
             foreach (var onlineModuleGroup in modules.Where(k => k.CoreModule))
             {
@@ -1381,14 +1356,14 @@ namespace PriraVik.Installer.CustomActions
             if (Directory.Exists(folder))
             {
 
-                var list1 = Directory.GetFiles(folder);
-                foreach (var item in list1)
+                var files = Directory.GetFiles(folder);
+                foreach (var item in files)
                 {
                     DeleteFile(item);
                 }
 
-                var list2 = Directory.GetDirectories(folder);
-                foreach (var item in list2)
+                var subFolders = Directory.GetDirectories(folder);
+                foreach (var item in subFolders)
                 {
                     DeleteFolder(item);
                 }
