@@ -22,8 +22,8 @@ namespace PriraVik.Desktop.ModuleManager.ModuleInstaller
     {
         public const string TempModulePath = "GarbageTempModule_";
 
-        private string start = @"C:\ProgramData\PriraVik Client\Modules\";
-        private string start1 = @"C:\ProgramData\PriraVik Client\\Modules\";
+        private string defaultModulePath = @"C:\ProgramData\PriraVik Client\Modules\";
+        private string defaultModulePathDoubled = @"C:\ProgramData\PriraVik Client\\Modules\";
 
         private string HelpLogFile = Paths.LoggingPath + @"\InstallLog_HELP.log";
         private string EULALogFile = Paths.LoggingPath + @"\InstallLog_EULA.log";
@@ -420,13 +420,13 @@ namespace PriraVik.Desktop.ModuleManager.ModuleInstaller
 
         public void DeleteOldModules(ref ModuleCatalog catalog, ref StringBuilder sb)
         {
-            List<Module> mtd = new List<Module>();
+            List<Module> modulesToDelete = new List<Module>();
             foreach (Module m in catalog.Modules)
             {
-                if ((!(m.Enabled)) && m.InstalledCount < 0) { mtd.Add(m); }
+                if ((!(m.Enabled)) && m.InstalledCount < 0) { modulesToDelete.Add(m); }
             }
             List<InstalledPackage> packageToRemove = new List<InstalledPackage>();
-            foreach (Module d in mtd)
+            foreach (Module d in modulesToDelete)
             {
                 catalog.Modules.Remove(d);
 
@@ -480,9 +480,9 @@ namespace PriraVik.Desktop.ModuleManager.ModuleInstaller
             string tempErrors = "";
             try
             {
-                List<Module> enableMe = catalog.Modules.Where(k => k.ModuleName == moduleName && k.FileName == fileName).OrderByDescending(k => k.ModuleVersion).ToList();
+                List<Module> matchingModules = catalog.Modules.Where(k => k.ModuleName == moduleName && k.FileName == fileName).OrderByDescending(k => k.ModuleVersion).ToList();
                 int counter = 0;
-                foreach (Module m in enableMe)
+                foreach (Module m in matchingModules)
                 {
                     m.Enabled = false;
                     sbLog.Append("Disabling Assemblies " + m.ModuleName + " version " + m.ModuleVersion).Append(Environment.NewLine);
@@ -755,10 +755,10 @@ namespace PriraVik.Desktop.ModuleManager.ModuleInstaller
         {
             try
             {
-                int o = 0;
-                while (System.IO.File.Exists(s) && o < 7)
+                int tries = 0;
+                while (System.IO.File.Exists(s) && tries < 7)
                 {
-                    o++;
+                    tries++;
                     try
                     {
                         System.IO.File.Delete(s);
@@ -960,7 +960,6 @@ namespace PriraVik.Desktop.ModuleManager.ModuleInstaller
                     sbLog.Append("->Catalog save attempt: ").Append(i.ToString()).Append(Environment.NewLine);
                     catalog.Save();
                     tryAgain = false;
-                    i = 23;
                     sbLog.Append("Help catalog saved.").Append(Environment.NewLine);
                 }
                 catch (Exception ex)
@@ -1072,7 +1071,6 @@ namespace PriraVik.Desktop.ModuleManager.ModuleInstaller
                     sbLog.Append("->Catalog save attempt: ").Append(i.ToString()).Append(Environment.NewLine);
                     catalog.Save();
                     tryAgain = false;
-                    i = 16;
                     sbLog.Append("EULA catalog saved.").Append(Environment.NewLine);
                 }
                 catch (Exception ex)
@@ -1208,7 +1206,6 @@ namespace PriraVik.Desktop.ModuleManager.ModuleInstaller
                     Client.Infrastructure.FileIOSecurity.AdjustReadWriteFile(imageCatalogPath);
                     sbLog.Append("Image catalog saved").Append(Environment.NewLine);
                     tryAgain = false;
-                    i = 16;
                 }
                 catch (Exception ex)
                 {
@@ -1235,11 +1232,11 @@ namespace PriraVik.Desktop.ModuleManager.ModuleInstaller
             if (!(Directory.Exists(dest)))
             {
                 Directory.CreateDirectory(dest);
-                sbLog.Append("Create Folder: ").Append(dest.Replace(start, "").Replace(start1, "")).Append(Environment.NewLine);
+                sbLog.Append("Create Folder: ").Append(dest.Replace(defaultModulePath, "").Replace(defaultModulePathDoubled, "")).Append(Environment.NewLine);
             }
             else
             {
-                sbLog.Append("Destination Folder Exists: ").Append(dest.Replace(start, "").Replace(start1, "")).Append(Environment.NewLine);
+                sbLog.Append("Destination Folder Exists: ").Append(dest.Replace(defaultModulePath, "").Replace(defaultModulePathDoubled, "")).Append(Environment.NewLine);
             }
 
             if (Directory.Exists(source))
@@ -1254,17 +1251,17 @@ namespace PriraVik.Desktop.ModuleManager.ModuleInstaller
                         {
                             File.Copy(files, dest_file, true);
                             StatusUpdate("Copying  file: " + System.IO.Path.GetFileName(dest_file));
-                            sbLog.Append("\tCopied: " + dest_file.Replace(start, shrinkPath).Replace(start1, shrinkPath)).Append(Environment.NewLine);
+                            sbLog.Append("\tCopied: " + dest_file.Replace(defaultModulePath, shrinkPath).Replace(defaultModulePathDoubled, shrinkPath)).Append(Environment.NewLine);
                         }
                         catch (Exception ex)
                         {
                             if (File.Exists(dest_file))
                             {
-                                sbLog.Append(dest_file.Replace(start, shrinkPath).Replace(start1, shrinkPath)).Append(" already existed.  Copy failed.").Append(Environment.NewLine);
+                                sbLog.Append(dest_file.Replace(defaultModulePath, shrinkPath).Replace(defaultModulePathDoubled, shrinkPath)).Append(" already existed.  Copy failed.").Append(Environment.NewLine);
                             }
                             else
                             {
-                                sbLog.Append("File copy fail: " + dest_file.Replace(start, shrinkPath).Replace(start1, shrinkPath)).Append(Environment.NewLine);
+                                sbLog.Append("File copy fail: " + dest_file.Replace(defaultModulePath, shrinkPath).Replace(defaultModulePathDoubled, shrinkPath)).Append(Environment.NewLine);
                                 sbLog.Append("... Abort copy folder. ").Append(ex.Message).Append(Environment.NewLine);
                                 throw ex;
                             }
@@ -1318,17 +1315,17 @@ namespace PriraVik.Desktop.ModuleManager.ModuleInstaller
         private List<InstallPackage> ReadPackageSettingsFile(string extractionPath)
         {
             string path = extractionPath + "package.config";
-            List<InstallPackage> o = new List<InstallPackage>();
-            XmlSerializer serializer = new XmlSerializer(o.GetType());
+            List<InstallPackage> packages = new List<InstallPackage>();
+            XmlSerializer serializer = new XmlSerializer(packages.GetType());
             using (StreamReader sr = new StreamReader(path))
             {
                 try
                 {
-                    o = (List<InstallPackage>)serializer.Deserialize(sr);
+                    packages = (List<InstallPackage>)serializer.Deserialize(sr);
                 }
                 catch (Exception e) { throw new Exception("Unable to read package list: " + path + "  Error: " + e.Message, e); }
             }
-            return o;
+            return packages;
         }
 
         private bool PackageFileExists(string extractionPath)
@@ -1368,8 +1365,8 @@ namespace PriraVik.Desktop.ModuleManager.ModuleInstaller
         {
             try
             {
-                s = s.Replace(start1, "..\\");
-                s = s.Replace(start, "..\\");
+                s = s.Replace(defaultModulePathDoubled, "..\\");
+                s = s.Replace(defaultModulePath, "..\\");
 
                 string content = System.DateTime.Now.ToString("MM.dd.yyyy hh:mm:ss") + Environment.NewLine;
 
@@ -1435,7 +1432,7 @@ namespace PriraVik.Desktop.ModuleManager.ModuleInstaller
         private void WriteShellNewInstallFolder(string folder)
         {
             ShellInstallStatus shellInstallStatus = new ShellInstallStatus();
-            string shellInstallStatusFile = Paths.SettingsPath + "ShellInstallStatus.XML";
+            string shellInstallStatusFile = Paths.SettingsPath + ShellInstallStatus.FileName;
             XmlSerializer serializer = new XmlSerializer(typeof(ShellInstallStatus));
             if (File.Exists(shellInstallStatusFile))
             {
@@ -1459,29 +1456,27 @@ namespace PriraVik.Desktop.ModuleManager.ModuleInstaller
                 serializer.Serialize(sw, shellInstallStatus);
             }
             FileIOSecurity.AdjustReadWriteFile(shellInstallStatusFile);
-
-            serializer = null;
         }
 
-        public InstallStatus InstallShell(DownloadFile files, ref System.Text.StringBuilder sbLog)
+        public InstallStatus InstallShell(DownloadFile shellFile, ref System.Text.StringBuilder sbLog)
         {
             string logFile = Paths.LoggingPath + @"\ShellInstall.log";
 
             InstallStatus installShellStatus = new InstallStatus();
             try
             {
-                CheckFilesAreDownloaded(new List<DownloadFile> { files });
-                StatusUpdate("Toolbox Shell Install:  " + files.Version);
+                CheckFilesAreDownloaded(new List<DownloadFile> { shellFile });
+                StatusUpdate("Toolbox Shell Install:  " + shellFile.Version);
 
-                if (files.FileType != DownloadItemType.Shell)
+                if (shellFile.FileType != DownloadItemType.Shell)
                 {
                     sbLog.Append("Shell install failed because supplied package was not a shell installer.").Append(Environment.NewLine);
                     return new InstallStatus() { Error = true, Message = "File supplied was not a shell package." };
                 }
 
-                if (!File.Exists(files.DownloadPath))
+                if (!File.Exists(shellFile.DownloadPath))
                 {
-                    sbLog.Append("Shell install failed because the supplied file is missing `" + files.DownloadPath + "`").Append(Environment.NewLine);
+                    sbLog.Append("Shell install failed because the supplied file is missing `" + shellFile.DownloadPath + "`").Append(Environment.NewLine);
                     installShellStatus.Error = true;
                     installShellStatus.Message = "The compressed package file is missing.";
                     return installShellStatus;
@@ -1489,11 +1484,11 @@ namespace PriraVik.Desktop.ModuleManager.ModuleInstaller
 
                 Log("Shell install starting", Priority.Low, TraceEventType.Information);
 
-                DateTime makeSureNotNull = DateTime.Now;
-                if (files.PublishDate != null) { makeSureNotNull = files.PublishDate.Value; }
+                DateTime publishDate = DateTime.Now;
+                if (shellFile.PublishDate != null) { publishDate = shellFile.PublishDate.Value; }
 
-                files.DownloadPath = files.DownloadPath.Replace(@"\\", @"\");
-                string localFile = "v" + files.Version + "-" + makeSureNotNull.ToString("yyyyMMdd_mmss") + ".ZIP";
+                shellFile.DownloadPath = shellFile.DownloadPath.Replace(@"\\", @"\");
+                string localFile = "v" + shellFile.Version + "-" + publishDate.ToString("yyyyMMdd_mmss") + ".ZIP";
 
                 string shellFilePath = Paths.ShellPath + localFile;
 
@@ -1503,7 +1498,7 @@ namespace PriraVik.Desktop.ModuleManager.ModuleInstaller
                 }
 
                 sbLog.Append("Copying shell installer to: " + shellFilePath).Append(Environment.NewLine);
-                File.Copy(files.DownloadPath, shellFilePath);
+                File.Copy(shellFile.DownloadPath, shellFilePath);
                 sbLog.Append("Copy Complete").Append(Environment.NewLine);
 
                 try
@@ -1526,7 +1521,7 @@ namespace PriraVik.Desktop.ModuleManager.ModuleInstaller
 
                 try
                 {
-                    ZipFile.ExtractToDirectory(files.DownloadPath, unCompressedPath);
+                    ZipFile.ExtractToDirectory(shellFile.DownloadPath, unCompressedPath);
                     sbLog.Append("Shell Decompressed to `" + unCompressedPath + "`").Append(Environment.NewLine);
                 }
                 catch (Exception e)
@@ -1534,7 +1529,7 @@ namespace PriraVik.Desktop.ModuleManager.ModuleInstaller
                     string msg = "";
                     FormatException(e, ref msg);
                     sbLog.Append("Shell Decompress Failed: " + msg).Append(Environment.NewLine);
-                    ZipFile.ExtractToDirectory(files.DownloadPath, unCompressedPath);
+                    ZipFile.ExtractToDirectory(shellFile.DownloadPath, unCompressedPath);
                     sbLog.Append("Shell Decompressed to `" + unCompressedPath + "`").Append(Environment.NewLine);
                 }
 
@@ -1556,8 +1551,8 @@ namespace PriraVik.Desktop.ModuleManager.ModuleInstaller
 
                 ShellCatalogItem newItem = new ShellCatalogItem();
                 newItem.ShellCompressedFile = shellFilePath;
-                newItem.ShellVersion = files.Version;
-                if (files.PublishDate != null) { newItem.PublishDate = files.PublishDate.Value; }
+                newItem.ShellVersion = shellFile.Version;
+                if (shellFile.PublishDate != null) { newItem.PublishDate = shellFile.PublishDate.Value; }
                 else { newItem.PublishDate = DateTime.Now; }
 
                 ShellCatalog catalog = new ShellCatalog();
