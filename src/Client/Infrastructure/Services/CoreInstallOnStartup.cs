@@ -15,22 +15,21 @@ namespace PriraVik.Client.Infrastructure.Services
     public class CoreInstallOnStartup
     {
         private const string CoreLogFile = "Core_InstallOnStartup.log";
-        const string del = "^||||^";
 
         public const string FileEnding = @"_CoreToInstall.XML";
         public const string TempModulePath = @"GarbageTempModule_";
 
         public CoreInstallOnStartup()
         {
-            string get = Paths.LoggingPath + CoreInstallOnStartup.CoreLogFile;
+            string logFile = Paths.LoggingPath + CoreInstallOnStartup.CoreLogFile;
 
-            if (File.Exists(get))
+            if (File.Exists(logFile))
             {
-                if (File.GetCreationTime(get) < DateTime.Now.AddHours(-12))
+                if (File.GetCreationTime(logFile) < DateTime.Now.AddHours(-12))
                 {
                     StringBuilder b = new StringBuilder();
 
-                    this.tryDelete(get, ref b);
+                    this.tryDelete(logFile, ref b);
                     Log("Core Install Started: " + DateTime.Now.ToString());
                 }
             }
@@ -39,11 +38,11 @@ namespace PriraVik.Client.Infrastructure.Services
         public void Uninstall(string id, ref StringBuilder sb)
         {
             //need to remove the item from the library
-            CoreLibraryRepository uninstall = new CoreLibraryRepository();
+            CoreLibraryRepository repository = new CoreLibraryRepository();
 
-            if (uninstall.Items.Count(k => k.LibraryGUID == id) > 0)
+            if (repository.Items.Count(k => k.LibraryGUID == id) > 0)
             {
-                List<CoreLibarayItem> tempRemove = new List<CoreLibarayItem>(uninstall.Items.Where(k => k.LibraryGUID == id));
+                List<CoreLibarayItem> tempRemove = new List<CoreLibarayItem>(repository.Items.Where(k => k.LibraryGUID == id));
 
                 foreach (CoreLibarayItem remove in tempRemove)
                 {
@@ -84,8 +83,8 @@ namespace PriraVik.Client.Infrastructure.Services
                     }
                 }
 
-                uninstall.RemoveLibrary(id);
-                uninstall.Save();
+                repository.RemoveLibrary(id);
+                repository.Save();
 
                 sb.Append("\t\t\tInstalled Catalog Updated").Append(System.Environment.NewLine);
             }
@@ -94,11 +93,11 @@ namespace PriraVik.Client.Infrastructure.Services
         public void Uninstall(string libraryID, string itemID, ref StringBuilder sb)
         {
             //need to remove the item from the library
-            CoreLibraryRepository uninstall = new CoreLibraryRepository();
+            CoreLibraryRepository repository = new CoreLibraryRepository();
 
-            if (uninstall.Items.Where(k => k.LibraryGUID == libraryID && k.ItemGUID == itemID).Count() > 0)
+            if (repository.Items.Where(k => k.LibraryGUID == libraryID && k.ItemGUID == itemID).Count() > 0)
             {
-                List<CoreLibarayItem> tempRemove = new List<CoreLibarayItem>(uninstall.Items.Where(k => k.LibraryGUID == libraryID && k.ItemGUID == itemID));
+                List<CoreLibarayItem> tempRemove = new List<CoreLibarayItem>(repository.Items.Where(k => k.LibraryGUID == libraryID && k.ItemGUID == itemID));
 
                 foreach (CoreLibarayItem remove in tempRemove)
                 {
@@ -139,8 +138,8 @@ namespace PriraVik.Client.Infrastructure.Services
                     }
                 }
 
-                uninstall.RemoveLibrary(libraryID, itemID);
-                uninstall.Save();
+                repository.RemoveLibrary(libraryID, itemID);
+                repository.Save();
 
                 sb.Append("\t\t\tInstalled Catalog Updated").Append(System.Environment.NewLine);
             }
@@ -150,33 +149,33 @@ namespace PriraVik.Client.Infrastructure.Services
         {
             StringBuilder sb = new StringBuilder();
 
-            List<ModuleRepository.OnlineCoreLibraryItem> remove = new List<OnlineCoreLibraryItem>();
+            List<ModuleRepository.OnlineCoreLibraryItem> toUninstall = new List<OnlineCoreLibraryItem>();
 
             if (File.Exists(Paths.UninstallCoreLibraryPath))
             {
                 using (StreamReader reader = new StreamReader(Paths.UninstallCoreLibraryPath))
                 {
-                    XmlSerializer xsCore = new XmlSerializer(remove.GetType());
-                    remove = (List<ModuleRepository.OnlineCoreLibraryItem>)xsCore.Deserialize(reader);
+                    XmlSerializer xsCore = new XmlSerializer(toUninstall.GetType());
+                    toUninstall = (List<ModuleRepository.OnlineCoreLibraryItem>)xsCore.Deserialize(reader);
                 }
             }
 
-            ModuleRepository.CoreLibraryRepository rtn = new ModuleRepository.CoreLibraryRepository();
-            rtn.Load();
+            ModuleRepository.CoreLibraryRepository repository = new ModuleRepository.CoreLibraryRepository();
+            repository.Load();
 
-            foreach (OnlineCoreLibraryItem ret in remove)
+            foreach (OnlineCoreLibraryItem library in toUninstall)
             {
-                if (rtn.Items.Count(k => k.ItemGUID == ret.ItemUniqueID && k.LibraryGUID == ret.LibraryUniqueID) > 0)
+                if (repository.Items.Count(k => k.ItemGUID == library.ItemUniqueID && k.LibraryGUID == library.LibraryUniqueID) > 0)
                 {
-                    foreach (CoreLibarayItem item in rtn.Items.Where(k => k.ItemGUID == ret.ItemUniqueID && k.LibraryGUID == ret.LibraryUniqueID).ToList())
+                    foreach (CoreLibarayItem item in repository.Items.Where(k => k.ItemGUID == library.ItemUniqueID && k.LibraryGUID == library.LibraryUniqueID).ToList())
                     {
-                        bool nope = false;
+                        bool notRemoved = false;
                         foreach (string file in item.Files)
                         {
                             if (!this.tryDelete(file, ref sb))
                             {
                                 //We did not remove this
-                                nope = true;
+                                notRemoved = true;
                             }
                         }
                         if (item.SubFolder != null && item.SubFolder.Length > 0 && IsInsideFolder(Paths.CoreLibraryPath + item.SubFolder, Paths.CoreLibraryPath))
@@ -186,14 +185,14 @@ namespace PriraVik.Client.Infrastructure.Services
                             tryDeleteFolder(path);
                         }
 
-                        if (nope)
+                        if (notRemoved)
                         {
                             sb.Append("Error removing library: " + item.LibraryGUID + " `" + item.LibraryName + "`").Append(System.Environment.NewLine);
                         }
                         else
                         {
-                            rtn.Items.Remove(item);
-                            rtn.Save();
+                            repository.Items.Remove(item);
+                            repository.Save();
 
                             sb.Append("Removed from library: " + item.LibraryGUID + " `" + item.LibraryName + "`").Append(System.Environment.NewLine);
                         }
@@ -313,26 +312,26 @@ namespace PriraVik.Client.Infrastructure.Services
 
                         //We are going to assume all subfolder structure is built in the zip file
                         ZipFile.ExtractToDirectory(item.FileName, tempPath);
-                        List<string> Files = new List<string>();
+                        List<string> files = new List<string>();
 
-                        this.MoveDirectory(tempPath, folder, ref Files, ref sb_innards);
+                        this.MoveDirectory(tempPath, folder, ref files, ref sb_innards);
 
-                        CoreLibraryRepository rtn = new CoreLibraryRepository();
-                        rtn.RemoveLibrary(item.LibraryGUID);
+                        CoreLibraryRepository repository = new CoreLibraryRepository();
+                        repository.RemoveLibrary(item.LibraryGUID);
 
-                        CoreLibarayItem ret = new CoreLibarayItem();
-                        ret.InstallDate = DateTime.Now;
-                        ret.ItemGUID = item.ItemGUID;
-                        ret.LibraryGUID = item.LibraryGUID;
-                        ret.LibraryName = item.LibraryName;
-                        ret.SubFolder = item.SubFolder;
-                        ret.Version = item.Version;
-                        ret.Files = Files;
+                        CoreLibarayItem installedItem = new CoreLibarayItem();
+                        installedItem.InstallDate = DateTime.Now;
+                        installedItem.ItemGUID = item.ItemGUID;
+                        installedItem.LibraryGUID = item.LibraryGUID;
+                        installedItem.LibraryName = item.LibraryName;
+                        installedItem.SubFolder = item.SubFolder;
+                        installedItem.Version = item.Version;
+                        installedItem.Files = files;
 
-                        rtn.Add(ret);
-                        rtn.Save();
+                        repository.Add(installedItem);
+                        repository.Save();
 
-                        sb_innards.Append("\tAdded new core library: " + ret.LibraryName + "  " + ret.LibraryGUID + "  " + ret.Version).Append(System.Environment.NewLine);
+                        sb_innards.Append("\tAdded new core library: " + installedItem.LibraryName + "  " + installedItem.LibraryGUID + "  " + installedItem.Version).Append(System.Environment.NewLine);
 
                         this.tryDelete(library, ref sb_innards);
                         this.tryDelete(item.FileName, ref sb_innards);
@@ -373,8 +372,8 @@ namespace PriraVik.Client.Infrastructure.Services
                 sb.Append("Directory Exists: ").Append(dest).Append(System.Environment.NewLine);
             }
 
-            string[] TheFiles = Directory.GetFiles(directory);
-            foreach (string f in TheFiles)
+            string[] sourceFiles = Directory.GetFiles(directory);
+            foreach (string f in sourceFiles)
             {
                 string just_file_name = Path.GetFileName(f);
 
@@ -405,28 +404,28 @@ namespace PriraVik.Client.Infrastructure.Services
                         sb.Append(message).Append(System.Environment.NewLine);
                         sb.Append("---------------------------------------------------").Append(System.Environment.NewLine);
 
-                        continue;;
+                        continue;
                     }
                 }
             }
 
-            string[] TheDirs = Directory.GetDirectories(directory);
-            foreach (string d in TheDirs)
+            string[] sourceFolders = Directory.GetDirectories(directory);
+            foreach (string d in sourceFolders)
             {
-                string SubFolder = d.Replace(@"\\", @"\");
+                string subFolder = d.Replace(@"\\", @"\");
 
-                if (SubFolder.EndsWith(@"\"))
+                if (subFolder.EndsWith(@"\"))
                 {
-                    SubFolder = d.Substring(d.Length - 1);
+                    subFolder = d.Substring(d.Length - 1);
                 }
 
-                int last = SubFolder.LastIndexOfAny(new[] { '\\', Path.DirectorySeparatorChar });
-                string temp = SubFolder.Substring(last);
-                string WithSub = dest + '\\' + temp + '\\';
+                int last = subFolder.LastIndexOfAny(new[] { '\\', Path.DirectorySeparatorChar });
+                string folderName = subFolder.Substring(last);
+                string destFolder = dest + '\\' + folderName + '\\';
 
-                this.Log("\t\tMoving Sub Folder: " + d + " into " + WithSub);
+                this.Log("\t\tMoving Sub Folder: " + d + " into " + destFolder);
 
-                this.MoveDirectory(d, WithSub, ref files, ref sb);
+                this.MoveDirectory(d, destFolder, ref files, ref sb);
             }
         }
 
