@@ -72,7 +72,7 @@ namespace PriraVik.Client.Infrastructure.ModuleRepository
 
             // This empty list only supplies the runtime type for the serializer and is then
             // replaced by the deserialized result.
-            List<InstallPackage> x = new List<InstallPackage>();
+            List<InstallPackage> packages = new List<InstallPackage>();
 
             using (var fileStream = File.Open(_zipFile, FileMode.Open, FileAccess.Read, FileShare.Read))
             using (var archive = new ZipArchive(fileStream))
@@ -83,13 +83,13 @@ namespace PriraVik.Client.Infrastructure.ModuleRepository
                 {
                     using (var packageConfig = innerArchive.GetEntry("package.config").Open())
                     {
-                        XmlSerializer serializer = new XmlSerializer(x.GetType());
-                        x = (List<InstallPackage>)serializer.Deserialize(packageConfig);
+                        XmlSerializer serializer = new XmlSerializer(packages.GetType());
+                        packages = (List<InstallPackage>)serializer.Deserialize(packageConfig);
                     }
                 }
             }
 
-            return x;
+            return packages;
         }
 
         /// <summary>
@@ -111,13 +111,13 @@ namespace PriraVik.Client.Infrastructure.ModuleRepository
         private T GetZipEntry<T>(string path)
         {
             Log("Finding Zip entry `" + path + "`");
-            var fle = GetEntry(path);
-            Log("Zip Entry saved to: `" + fle + "`");
-            var re = (T)DeSeralizedFile<T>(fle);
+            var tempFile = GetEntry(path);
+            Log("Zip Entry saved to: `" + tempFile + "`");
+            var entry = DeSeralizedFile<T>(tempFile);
             // The temp file is deleted after the deserializer has closed its reader. TryDelete
             // swallows failures, so a leftover file does not fail the catalog load.
-            TryDelete(fle);
-            return re;
+            TryDelete(tempFile);
+            return entry;
         }
 
         /// <summary>
@@ -169,7 +169,7 @@ namespace PriraVik.Client.Infrastructure.ModuleRepository
             } }
 
         /// <summary>
-        /// In the code shown, only SetRepositorySettings changes the ID after construction.
+        /// Only SetRepositorySettings changes the ID after construction.
         /// </summary>
         public string RepositoryID { get { return _RepositoryID; } private set { _RepositoryID = value; } }
         
@@ -463,16 +463,16 @@ namespace PriraVik.Client.Infrastructure.ModuleRepository
             {
                 try
                 {
-                    var tmp = new DownloadItem();
-                    tmp.Item = item;
+                    var downloadedItem = new DownloadItem();
+                    downloadedItem.Item = item;
 
 
                     // Extract it to a file and store it for later.
                     var tempLocal = Path + "\\temp" + DateTime.Now.ToString("MMddyyyy_hhmmssfffff") + "_" + Guid.NewGuid().ToString("N") + ".zip";
                     var tempZip = "Modules/" + item.FolderName + "/" + item.FileName;
                     DownloadFile(tempZip, tempLocal);
-                    tmp.file = tempLocal;
-                    downloadedItems.Add(tmp);
+                    downloadedItem.file = tempLocal;
+                    downloadedItems.Add(downloadedItem);
                 }
                 catch (Exception e)
                 {
@@ -567,36 +567,36 @@ namespace PriraVik.Client.Infrastructure.ModuleRepository
                 downloadedItem.ImageItem = p;
 
                 // Extract it to a file and store it for later.
-                var tempfolder = Path + "\\Images\\";
+                var imageFolder = Path + "\\Images\\";
                 // File.Copy does not create missing folders, so the Images folder must exist
                 // before the copy.
-                if(!Directory.Exists(tempfolder))
+                if(!Directory.Exists(imageFolder))
                 {
-                    Directory.CreateDirectory(tempfolder);
+                    Directory.CreateDirectory(imageFolder);
                 }
                 var tempZip = "Images/Images/" + p.FileName;
 
                 var tempLocal = GetEntry(tempZip);
 
                 // need to know the file name
-                var undoHere = tempfolder + System.IO.Path.GetFileName(p.FileName);
-                if (File.Exists(tempfolder + undoHere))
+                var imageFile = imageFolder + System.IO.Path.GetFileName(p.FileName);
+                if (File.Exists(imageFolder + imageFile))
                 {
-                    File.Delete(tempfolder + undoHere);
+                    File.Delete(imageFolder + imageFile);
                 }
                 if (File.Exists(tempLocal))
                 {
                     // File.Copy without the overwrite flag throws if the target exists, hence the
                     // delete first.
-                    if (File.Exists(undoHere))
+                    if (File.Exists(imageFile))
                     {
-                        File.Delete(undoHere);
+                        File.Delete(imageFile);
                     }
-                    File.Copy(tempLocal, undoHere);
+                    File.Copy(tempLocal, imageFile);
 
-                    FileIOSecurity.AdjustReadWriteFile(undoHere);
+                    FileIOSecurity.AdjustReadWriteFile(imageFile);
                     File.Delete(tempLocal);
-                    downloadedItem.file = undoHere;
+                    downloadedItem.file = imageFile;
                 }
             }
             catch (Exception e)
