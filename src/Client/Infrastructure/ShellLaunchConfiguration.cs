@@ -154,7 +154,7 @@ namespace PriraVik.Client.Infrastructure
         private ShellInstallStatus LoadStatus()
         {
             ShellInstallStatus s = new ShellInstallStatus();
-            string f = Paths.SettingsPath + "ShellInstallStatus.XML";
+            string f = Paths.SettingsPath + ShellInstallStatus.FileName;
             try
             {
                 if (File.Exists(f))
@@ -179,7 +179,7 @@ namespace PriraVik.Client.Infrastructure
 
         private void SaveStatus(ShellInstallStatus s)
         {
-            string f = Paths.SettingsPath + "ShellInstallStatus.XML";
+            string f = Paths.SettingsPath + ShellInstallStatus.FileName;
 
             for (int i = 0; File.Exists(f) && i < 7; i++)
             {
@@ -383,12 +383,12 @@ namespace PriraVik.Client.Infrastructure
                     Log("Deleted: " + file);
                     return true;
                 }
-                catch (Exception e1)
+                catch (Exception ex)
                 {
-                    string em = "";
-                    FormatException(e1, ref em);
-                    em = "Error deleting file: " + file + em;
-                    Log(em);
+                    string message = "";
+                    FormatException(ex, ref message);
+                    message = "Error deleting file: " + file + message;
+                    Log(message);
                     return false;
                 }
             }

@@ -151,7 +151,7 @@ namespace PriraVik.Installer.CustomActions.ImportedCode
         private Client.Infrastructure.ShellInstallStatus LoadStatus()
         {
             Client.Infrastructure.ShellInstallStatus shellInstallStatus= new Client.Infrastructure.ShellInstallStatus();
-            var f = Client.Infrastructure.Paths.SettingsPath + "ShellInstallStatus.XML";
+            var f = Client.Infrastructure.Paths.SettingsPath + Client.Infrastructure.ShellInstallStatus.FileName;
             try
             {
                 if (File.Exists(f))
@@ -175,7 +175,7 @@ namespace PriraVik.Installer.CustomActions.ImportedCode
 
         private void SaveStatus(Client.Infrastructure.ShellInstallStatus s)
         {
-            var f = Client.Infrastructure.Paths.SettingsPath + "ShellInstallStatus.XML";
+            var f = Client.Infrastructure.Paths.SettingsPath + Client.Infrastructure.ShellInstallStatus.FileName;
 
             for (int x = 0; File.Exists(f) && x < 7; x++)
             {
@@ -197,8 +197,8 @@ namespace PriraVik.Installer.CustomActions.ImportedCode
             }
             catch (Exception ex)
             {
-                var s2 = ""; FormatException(ex, ref s2);
-                MessageBox.Show("Error saving shell launch configuration file:" + f + "\n" + s2, "Load Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                var message = ""; FormatException(ex, ref message);
+                MessageBox.Show("Error saving shell launch configuration file:" + f + "\n" + message, "Load Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
 
