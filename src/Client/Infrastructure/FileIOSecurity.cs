@@ -23,9 +23,8 @@ namespace PriraVik.Client.Infrastructure
 
                 File.SetAccessControl(filename, access);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                ex.Message.ToString();
             }
         }
     }

@@ -20,7 +20,6 @@ namespace PriraVik.Client.Infrastructure.Installer
 {
     public class EncryptionHelper
     {
-        const int start = 15;
         const string companyName = "Northwind Logistics Software";
         const string beMySmiley = "^😅^";
         static public void WriteObject(string path, object item)
@@ -56,9 +55,8 @@ namespace PriraVik.Client.Infrastructure.Installer
                     return temp;
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string test = ex.Message;
             }
             // Reached when the file is missing or when dec or deserialization throws. For a class
             // T this is null, which is what callers test for.

@@ -40,7 +40,7 @@ namespace PriraVik.Client.Infrastructure.Modules
 
         private ModuleCatalog TryLoad()
         {
-            ModuleCatalog Loaded = null;
+            ModuleCatalog loaded = null;
             string finalMessage = "Error loading module catalog after 5 attempts.  Please attempt loading the catalog at a later point.";
             if (File.Exists(_catalogPath))
             {
@@ -54,9 +54,9 @@ namespace PriraVik.Client.Infrastructure.Modules
                         XmlSerializer serializer = new XmlSerializer(this.GetType());
                         using (StreamReader reader = new StreamReader(_catalogPath))
                         {
-                            Loaded = (ModuleCatalog)serializer.Deserialize(reader);
+                            loaded = (ModuleCatalog)serializer.Deserialize(reader);
                         }
-                        return Loaded;
+                        return loaded;
                     }
                     catch (Exception e)
                     {
@@ -66,21 +66,21 @@ namespace PriraVik.Client.Infrastructure.Modules
                 }
                 throw new Exception(finalMessage + " " + error);
             }
-            return Loaded;
+            return loaded;
         }
 
         public void Load()
         {
             if (File.Exists(_catalogPath))
             {
-                ModuleCatalog Catalog = TryLoad();
-                if (Catalog == null)
+                ModuleCatalog catalog = TryLoad();
+                if (catalog == null)
                 {
                     throw new Exception("NULL module catalog.  Catalog may not exist.");
                 }
-                this.InstalledPackageGroups = Catalog.InstalledPackageGroups;
-                this.InstalledPackages = Catalog.InstalledPackages;
-                this.Modules = Catalog.Modules;
+                this.InstalledPackageGroups = catalog.InstalledPackageGroups;
+                this.InstalledPackages = catalog.InstalledPackages;
+                this.Modules = catalog.Modules;
                 // Check for modules that don't exist anymore - mark those as missing
                 foreach (Module mod in this.Modules)
                 {
@@ -125,10 +125,10 @@ namespace PriraVik.Client.Infrastructure.Modules
             {
                 string catalogFileName = Paths.ModuleCatalogFileName;
                 string catalogDestination = Paths.ModuleCatalogBackupPath;
-                string[] catals = Directory.GetFiles(catalogFileName);
-                foreach(string cat in catals)
+                string[] catalogFiles = Directory.GetFiles(catalogFileName);
+                foreach(string file in catalogFiles)
                 {
-                    if (cat.Contains(catalogFileName))
+                    if (file.Contains(catalogFileName))
                     {
                     }
                 }
@@ -273,9 +273,8 @@ namespace PriraVik.Client.Infrastructure.Modules
                 }
                 FileIOSecurity.AdjustReadWriteFile(_catalogPath);
             }
-            catch (Exception e) 
+            catch (Exception) 
             {
-                string e2 =  e.Message.ToString();
                 return false;
             }
             return true;

@@ -77,8 +77,8 @@ namespace PriraVik.Client.Infrastructure.Services
         {
             if (String.IsNullOrEmpty(value))
             {
-                EncryptionManager encrypt1 = new EncryptionManager();
-                return encrypt1.EncryptTextRijndael(salt, HelpScrambleString.Unused);
+                EncryptionManager manager = new EncryptionManager();
+                return manager.EncryptTextRijndael(salt, HelpScrambleString.Unused);
             }
 
             EncryptionManager e = new EncryptionManager();
@@ -98,14 +98,14 @@ namespace PriraVik.Client.Infrastructure.Services
             }
 
             EncryptionManager e = new EncryptionManager();
-            string _d = e.DecryptTextRijndael(salt, value);
+            string decrypted = e.DecryptTextRijndael(salt, value);
 
-            if (_d.ToUpper() == HelpScrambleString.Unused.ToUpper())
+            if (decrypted.ToUpper() == HelpScrambleString.Unused.ToUpper())
             {
                 return "";
             }
 
-            return _d.Trim();
+            return decrypted.Trim();
         }
     }
 }

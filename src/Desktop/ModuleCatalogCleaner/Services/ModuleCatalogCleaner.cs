@@ -79,10 +79,10 @@ namespace PriraVik.Desktop.ModuleCatalogCleaner.Services
                 catalog.Modules.Remove(module);
                 if (catalog.InstalledPackages.Count(p => p.PackageID == module.PackageID) > 0)
                 {
-                    var ip = catalog.InstalledPackages.Where(p => p.PackageID == module.PackageID).ToList();
-                    if (ip != null)
+                    var packages = catalog.InstalledPackages.Where(p => p.PackageID == module.PackageID).ToList();
+                    if (packages != null)
                     {
-                        foreach (var item in ip)
+                        foreach (var item in packages)
                         {
                             catalog.InstalledPackages.Remove(item);
                         }
@@ -95,8 +95,8 @@ namespace PriraVik.Desktop.ModuleCatalogCleaner.Services
         {
             get
             {
-                var tostring = this._logFileName + DateTime.Now.ToString("yyyyMMdd") + ".txt";
-                return Path.Combine(Paths.LoggingPath, tostring);
+                var fileName = this._logFileName + DateTime.Now.ToString("yyyyMMdd") + ".txt";
+                return Path.Combine(Paths.LoggingPath, fileName);
             }
         }
         private void Log(string m)

@@ -111,8 +111,8 @@ namespace PriraVik.Installer.CustomActions.ImportedCode
                 {
                     try
                     {
-                        var folder = dll.Replace("\\\\", "\\");
-                        var asm = Assembly.LoadFrom(folder);
+                        var dllPath = dll.Replace("\\\\", "\\");
+                        var asm = Assembly.LoadFrom(dllPath);
                         foreach (Type type in asm.GetTypes())
                         {
                             try
@@ -180,11 +180,11 @@ namespace PriraVik.Installer.CustomActions.ImportedCode
         public static void LogModuleInstall(string s)
         {
             var now = DateTime.Now.ToString("MM.dd.yyyy hh:mm:ss");
-            string[] s1 = new string[0];
+            string[] lines = new string[0];
             
             if (File.Exists(Client.Infrastructure.Paths.SeedInstallLog))
             {
-                s1 = File.ReadAllLines(Client.Infrastructure.Paths.SeedInstallLog);
+                lines = File.ReadAllLines(Client.Infrastructure.Paths.SeedInstallLog);
                 TryDeleteFile(Client.Infrastructure.Paths.SeedInstallLog);
             }
             
@@ -193,12 +193,12 @@ namespace PriraVik.Installer.CustomActions.ImportedCode
                 using (StreamWriter sw = new StreamWriter(Client.Infrastructure.Paths.SeedInstallLog))
                 {
                     sw.WriteLine(now + ":  " + s);
-                    int count = s1.Length;
+                    int count = lines.Length;
                     if (count > 2000)
                         count = 2000;
                     for (int x = 0; x < count; x++)
                     {
-                        sw.WriteLine(s1[x]);
+                        sw.WriteLine(lines[x]);
                     }
                 }
                 Client.Infrastructure.FileIOSecurity.AdjustReadWriteFile(Client.Infrastructure.Paths.SeedInstallLog);
