@@ -88,7 +88,6 @@ namespace PriraVik.Client.Infrastructure.Help
 
             this.Catalog.RemoveAll(k => k.ModuleHelpFileID == file.ModuleHelpFileID);
 
-            string path = Paths.HelpPath + @"\" + file.FileName;
 
             if (file.FolderName.Replace(@"\\", @"\") != Paths.HelpPath.Replace(@"\\", @"\") && Directory.Exists(file.FolderName))
             {

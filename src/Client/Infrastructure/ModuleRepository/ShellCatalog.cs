@@ -98,16 +98,16 @@ namespace PriraVik.Client.Infrastructure.ModuleRepository
                 {
                     // First start: the active version is built from the four version parts of the
                     // executing assembly.
-                    var rev = Assembly.GetExecutingAssembly().GetName().Version;
-                    var mod = new ModuleVersion
+                    var assemblyVersion = Assembly.GetExecutingAssembly().GetName().Version;
+                    var version = new ModuleVersion
                     {
-                        Build = rev.Build,
-                        Major = rev.Major,
-                        Minor = rev.Minor,
-                        Revision = rev.Revision
+                        Build = assemblyVersion.Build,
+                        Major = assemblyVersion.Major,
+                        Minor = assemblyVersion.Minor,
+                        Revision = assemblyVersion.Revision
                     };
 
-                    this.ActiveVersion = mod;
+                    this.ActiveVersion = version;
                     this.ShellVersions = new List<ShellCatalogItem>();
                     this.AutoUpdateShell = true;
 
